@@ -1,0 +1,7 @@
+namespace Lorvodor.Ecr.FiscalizationHR20.Messaging
+{
+    public class EchoResponse : FiscalizationResponseBase
+    {
+
+    }
+}

@@ -1,0 +1,15 @@
+using Lorvodor.Ecr.FiscalizationHR20.Enums;
+
+namespace Lorvodor.Ecr.FiscalizationHR20.Messaging
+{
+    /// <summary>
+    /// Request model for getting incoming document by ID
+    /// </summary>
+    public class GetIncomingDocumentRequest : FiscalizationRequestBase
+    {
+        /// <summary>
+        /// ID of the document in the system
+        /// </summary>
+        public string DocumentIdentifier { get; set; }
+    }
+}

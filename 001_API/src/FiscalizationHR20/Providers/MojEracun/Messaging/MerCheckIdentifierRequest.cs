@@ -1,0 +1,14 @@
+namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun.Messaging
+{
+    public class MerCheckIdentifierRequest
+    {
+        public string Username { get; set; }
+        public string Password { get; set; }
+        public string SoftwareId { get; set; }
+        public string CompanyId { get; set; }
+        public string CompanyBu { get; set; }
+
+        public string IdentifierType { get; set; }
+        public string IdentifierValue { get; set; }
+    }
+}

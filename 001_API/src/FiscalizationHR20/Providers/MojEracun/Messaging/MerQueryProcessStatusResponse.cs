@@ -1,0 +1,24 @@
+namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun.Messaging
+{
+    public class MerQueryProcessStatusOutboxResponse
+    {
+        public int? ElectronicId { get; set; }
+        public string DocumentNr { get; set; }
+        public string DocumentTypeId { get; set; }
+        public string DocumentTypeName { get; set; }
+        public string StatusId { get; set; }
+        public string StatusName { get; set; }
+        public string IssueDate { get; set; }
+        public string ReceiverBusinessNumber { get; set; }
+        public string ReceiverBusinessUnit { get; set; }
+        public string ReceiverBusinessName { get; set; }
+        public string Created { get; set; }
+        public string Updated { get; set; }
+        public string Sent { get; set; }
+        public string Delivered { get; set; }
+        public string DocumentProcessStatusId { get; set; }
+        public string DocumentProcessStatusName { get; set; }
+        public string AdditionalDokumentStatusId { get; set; }
+        public string RejectReason { get; set; }
+    }
+}

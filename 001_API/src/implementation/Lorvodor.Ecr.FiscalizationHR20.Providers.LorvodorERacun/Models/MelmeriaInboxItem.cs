@@ -1,0 +1,85 @@
+namespace Lorvodor.Ecr.FiscalizationHR20.Providers.LorvodorERacun.Models
+{
+    public class MelmeriaInboxItem
+    {
+        /// <summary>
+        /// Gets or sets documentId.
+        /// </summary>
+        public string DocumentId { get; set; }
+
+        /// <summary>
+        /// Gets or sets documentSenderName.
+        /// </summary>
+        public string DocumentSenderName { get; set; }
+
+        /// <summary>
+        /// Gets or sets documentNumber.
+        /// </summary>
+        public string DocumentNumber { get; set; }
+
+        /// <summary>
+        /// Gets or sets internalStatus.
+        /// </summary>
+        public string InternalStatus { get; set; }
+
+        /// <summary>
+        /// Gets or sets supplierVatNumber.
+        /// </summary>
+        public string SupplierVatNumber { get; set; }
+
+        /// <summary>
+        /// Gets or sets supplierGln.
+        /// </summary>
+        public string SupplierGln { get; set; }
+
+        /// <summary>
+        /// Gets or sets customerGln.
+        /// </summary>
+        public string CustomerGln { get; set; }
+
+        /// <summary>
+        /// Gets or sets customerName.
+        /// </summary>
+        public string CustomerName { get; set; }
+
+        /// <summary>
+        /// Gets or sets supplierBusinessUnit.
+        /// </summary>
+        public string SupplierBusinessUnit { get; set; }
+
+        /// <summary>
+        /// Gets or sets customerBusinessUnit.
+        /// </summary>
+        public string CustomerBusinessUnit { get; set; }
+
+        /// <summary>
+        /// Gets or sets amount.
+        /// </summary>
+        public string Amount { get; set; }
+
+        /// <summary>
+        /// Gets or sets currency.
+        /// </summary>
+        public string Currency { get; set; }
+
+        /// <summary>
+        /// Gets or sets created.
+        /// </summary>
+        public string Created { get; set; }
+
+        /// <summary>
+        /// Gets or sets modified.
+        /// </summary>
+        public string Modified { get; set; }
+
+        /// <summary>
+        /// Gets or sets issuedDateTime.
+        /// </summary>
+        public string IssuedDateTime { get; set; }
+
+        /// <summary>
+        /// Gets or sets externalStatus.
+        /// </summary>
+        public OmniboxInboxExternalStatus ExternalStatus { get; set; }
+    }
+}

@@ -1,0 +1,30 @@
+using Lorvodor.Ecr.FiscalizationHR20.Enums;
+using Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Models;
+using Newtonsoft.Json;
+
+namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Messaging
+{
+    public class GetOutgoingDocumentResponse
+    {
+        public bool Success { get; set; }
+        public FiscalizationError[] Errors { get; set; }
+        public string DocumentIdentifier { get; set; }
+        public DocumentStatusEnum DocumentStatus { get; set; }
+        public string DocumentXml { get; set; }
+        public string OriginalDocumentXml { get; set; }
+        public string ProviderRawRequest { get; set; }
+        public string ProviderRawResponse { get; set; }
+        public ComDictionary[] AdditionalData { get; set; }
+
+        public GetOutgoingDocumentResponse()
+        {
+            Errors = new FiscalizationError[] { };
+            AdditionalData = new ComDictionary[] { };
+        }
+
+        public string SerializeToJson()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using Lorvodor.Ecr.FiscalizationHR20.Enums;
+using Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Models;
+using Newtonsoft.Json;
+
+namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Messaging
+{
+    public class MarkInvoiceAsPaidRequest
+    {
+        public FiscalizationProviderType ProviderType { get; set; }
+        public ProviderAuthenticationTypeEnum ProviderAuthenticationType { get; set; }
+        public string OrganizationTaxNumber { get; set; }
+        public string OrganizationAdditionalTaxNumber { get; set; }
+        public string OrganizationTaxNumberPrefix { get; set; }
+        public string OrganizationAdditionalTaxNumberPrefix { get; set; }
+        public string AuthenticationUsername { get; set; }
+        public string AuthenticationPassword { get; set; }
+        public string AuthenticationCertificateBase64 { get; set; }
+        public string AuthenticationCertificatePassword { get; set; }
+        public string AuthenticationApiToken { get; set; }
+        public bool IsProduction { get; set; }
+        public string SoftwareId { get; set; }
+        public ComDictionary[] CustomProperties { get; set; }
+        public ComDictionary[] ProviderCustomConfiguration { get; set; }
+        public string DocumentIdentifier { get; set; }
+        public string DocumentNumber { get; set; }
+        public string DocumentIssueDate { get; set; }
+        public string SupplierTaxNumber { get; set; }
+        public string BuyerTaxNumber { get; set; }
+        public string PaymentDate { get; set; }
+        public string PaymentMethod { get; set; }
+        public decimal PaidAmount { get; set; }
+
+        public MarkInvoiceAsPaidRequest()
+        {
+            CustomProperties = new ComDictionary[] { };
+            ProviderCustomConfiguration = new ComDictionary[] { };
+        }
+
+        public string SerializeToJson()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+
+        public void AddCustomProperty(string key, string value)
+        {
+            var prop = new ComDictionary(key, value);
+            var newList = new List<ComDictionary>(CustomProperties);
+            newList.Add(prop);
+            CustomProperties = newList.ToArray();
+        }
+
+        public void AddProviderCustomConfiguration(string key, string value)
+        {
+            var prop = new ComDictionary(key, value);
+            var newList = new List<ComDictionary>(ProviderCustomConfiguration);
+            newList.Add(prop);
+            ProviderCustomConfiguration = newList.ToArray();
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using Lorvodor.Ecr.FiscalizationHR20.Enums;
+using Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Models;
+using Newtonsoft.Json;
+
+namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Messaging
+{
+    public class RegisterOrganizationRequest
+    {
+        public FiscalizationProviderType ProviderType { get; set; }
+        public ProviderAuthenticationTypeEnum ProviderAuthenticationType { get; set; }
+        public string OrganizationTaxNumber { get; set; }
+        public string OrganizationAdditionalTaxNumber { get; set; }
+        public string OrganizationTaxNumberPrefix { get; set; }
+        public string OrganizationAdditionalTaxNumberPrefix { get; set; }
+        public string AuthenticationUsername { get; set; }
+        public string AuthenticationPassword { get; set; }
+        public string AuthenticationCertificateBase64 { get; set; }
+        public string AuthenticationCertificatePassword { get; set; }
+        public string AuthenticationApiToken { get; set; }
+        public bool IsProduction { get; set; }
+        public string SoftwareId { get; set; }
+        public ComDictionary[] CustomProperties { get; set; }
+        public ComDictionary[] ProviderCustomConfiguration { get; set; }
+        public string CompanyName { get; set; }
+        public string CompanyVatNumber { get; set; }
+        public string AddressStreet { get; set; }
+        public string AddressCity { get; set; }
+        public string AddressPostalCode { get; set; }
+        public string AddressState { get; set; }
+        public string AddressCountry { get; set; }
+        public bool MpsRegister { get; set; }
+        public string RoutingAddress { get; set; }
+
+        public RegisterOrganizationRequest()
+        {
+            CustomProperties = new ComDictionary[] { };
+            ProviderCustomConfiguration = new ComDictionary[] { };
+        }
+
+        public string SerializeToJson()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+
+        public void AddCustomProperty(string key, string value)
+        {
+            var prop = new ComDictionary(key, value);
+            var newList = new List<ComDictionary>(CustomProperties);
+            newList.Add(prop);
+            CustomProperties = newList.ToArray();
+        }
+
+        public void AddProviderCustomConfiguration(string key, string value)
+        {
+            var prop = new ComDictionary(key, value);
+            var newList = new List<ComDictionary>(ProviderCustomConfiguration);
+            newList.Add(prop);
+            ProviderCustomConfiguration = newList.ToArray();
+        }
+    }
+}

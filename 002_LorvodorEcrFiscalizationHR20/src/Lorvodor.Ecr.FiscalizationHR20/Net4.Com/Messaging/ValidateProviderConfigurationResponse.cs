@@ -1,0 +1,28 @@
+using Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Models;
+using Newtonsoft.Json;
+
+namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Messaging
+{
+    public class ValidateProviderConfigurationResponse
+    {
+        public bool Success { get; set; }
+
+        public FiscalizationError[] Errors { get; set; }
+
+        public string ProviderRawRequest { get; set; }
+        public string ProviderRawResponse { get; set; }
+
+        public ComDictionary[] AdditionalData { get; set; }
+
+        public ValidateProviderConfigurationResponse()
+        {
+            Errors = new FiscalizationError[]{};
+            AdditionalData =  new ComDictionary[]{};
+        }
+        
+        public string SerializeToJson()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+    }
+}

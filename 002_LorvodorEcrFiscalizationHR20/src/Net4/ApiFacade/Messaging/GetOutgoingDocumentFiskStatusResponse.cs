@@ -1,0 +1,40 @@
+using Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Models;
+using Newtonsoft.Json;
+using System.Runtime.InteropServices;
+
+namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Messaging
+{
+    [ClassInterface(ClassInterfaceType.None)]
+    [ProgId("Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Messaging.GetOutgoingDocumentFiskStatusResponse")]
+    public class GetOutgoingDocumentFiskStatusResponse
+    {
+        public bool Success { get; set; }
+        public FiscalizationError[] Errors { get; set; }
+        public string ProviderRawRequest { get; set; }
+        public string ProviderRawResponse { get; set; }
+
+        public ComDictionary[] AdditionalData { get; set; }
+
+        public string DocumentIdentifier { get; set; }
+        public FiscalizationStatus Fiscalization { get; set; }
+        public FiscalizationStatus PaymentReport { get; set; }
+        public FiscalizationStatus DeliveryReport { get; set; }
+
+
+        public GetOutgoingDocumentFiskStatusResponse()
+        {
+            Fiscalization = new FiscalizationStatus();
+            PaymentReport = new FiscalizationStatus();
+            DeliveryReport = new FiscalizationStatus();
+            Errors = new FiscalizationError[0];
+            AdditionalData = new ComDictionary[0];
+        }
+
+        public string SerializeToJson()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+
+
+    }
+}
