@@ -6,7 +6,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun.Helpers
 {
     public static class ApiResponseHelper
     {
-        public static bool TryParseApiResponse<T>(string responseBody, out T result, out List<FiscalizationError> errors)
+        public static bool TryParseApiResponse<T>(this string responseBody, out T result, out List<FiscalizationError> errors)
         {
             result = default(T);
             errors = new List<FiscalizationError>();

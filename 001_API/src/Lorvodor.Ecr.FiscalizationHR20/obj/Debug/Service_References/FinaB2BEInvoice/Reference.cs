@@ -104,43 +104,5 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService {
         
         CII,
     }
-
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.ServiceModel.ServiceContractAttribute(Namespace="http://fina.hr/eracun/b2b/ws/pki/v0.1", ConfigurationName="Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.eRacunB2BPortType")]
-    public interface eRacunB2BPortType {
-        [System.ServiceModel.OperationContractAttribute(Action="http://fina.hr/eracun/b2b/Echo", ReplyAction="*")]
-        [System.ServiceModel.XmlSerializerFormatAttribute()]
-        Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.echoResponse echo(Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.echoRequest request);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://fina.hr/eracun/b2b/Echo", ReplyAction="*")]
-        System.Threading.Tasks.Task<Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.echoResponse> echoAsync(Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.echoRequest request);
-        
-        // CODEGEN: Generating message contract since the wrapper namespace (http://fina.hr/eracun/b2b/ws/pki/v0.1) of message sendB2BOutgoingInvoiceRequest does not match the default value (http://fina.hr/eracun/b2b/pki/SendB2BOutgoingInvoice/v0.1)
-        [System.ServiceModel.OperationContractAttribute(Action="http://fina.hr/eracun/b2b/SendB2BOutgoingInvoice", ReplyAction="*")]
-        [System.ServiceModel.XmlSerializerFormatAttribute()]
-        Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.sendB2BOutgoingInvoiceResponse sendB2BOutgoingInvoice(Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.sendB2BOutgoingInvoiceRequest request);
-        
-        // CODEGEN: Generating message contract since the wrapper namespace (http://fina.hr/eracun/b2b/ws/pki/v0.1) of message sendB2BOutgoingInvoiceRequest does not match the default value (http://fina.hr/eracun/b2b/pki/SendB2BOutgoingInvoice/v0.1)
-        [System.ServiceModel.OperationContractAttribute(Action="http://fina.hr/eracun/b2b/SendB2BOutgoingInvoice", ReplyAction="*")]
-        System.Threading.Tasks.Task<Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.sendB2BOutgoingInvoiceResponse> sendB2BOutgoingInvoiceAsync(Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.sendB2BOutgoingInvoiceRequest request);
-        
-        // CODEGEN: Generating message contract since the wrapper namespace (http://fina.hr/eracun/b2b/ws/pki/v0.1) of message sendB2BOutgoingInvoiceReportingRequest does not match the default value (http://fina.hr/eracun/b2b/pki/SendB2BOutgoingInvoiceReporting/v0.1)
-        [System.ServiceModel.OperationContractAttribute(Action="http://fina.hr/eracun/b2b/SendB2BOutgoingInvoiceReporting", ReplyAction="*")]
-        [System.ServiceModel.XmlSerializerFormatAttribute()]
-        Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.sendB2BOutgoingInvoiceReportingResponse sendB2BOutgoingInvoiceReporting(Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.sendB2BOutgoingInvoiceReportingRequest request);
-        
-        // CODEGEN: Generating message contract since the wrapper namespace (http://fina.hr/eracun/b2b/ws/pki/v0.1) of message sendB2BOutgoingInvoiceReportingRequest does not match the default value (http://fina.hr/eracun/b2b/pki/SendB2BOutgoingInvoiceReporting/v0.1)
-        [System.ServiceModel.OperationContractAttribute(Action="http://fina.hr/eracun/b2b/SendB2BOutgoingInvoiceReporting", ReplyAction="*")]
-        System.Threading.Tasks.Task<Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.sendB2BOutgoingInvoiceReportingResponse> sendB2BOutgoingInvoiceReportingAsync(Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.sendB2BOutgoingInvoiceReportingRequest request);
-        
-        // CODEGEN: Generating message contract since the wrapper name (getB2BOutgoingInvoiceStatus) of message getB2BOutgoingInvoiceStatusRequest does not match the default value (GetB2BOutgoingInvoiceStatus)
-        [System.ServiceModel.OperationContractAttribute(Action="http://fina.hr/eracun/b2b/GetB2BOutgoingInvoiceStatus", ReplyAction="*")]
-        [System.ServiceModel.XmlSerializerFormatAttribute()]
-        Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.getB2BOutgoingInvoiceStatusResponse getB2BOutgoingInvoiceStatus(Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.getB2BOutgoingInvoiceStatusRequest request);
-        
-        // CODEGEN: Generating message contract since the wrapper name (getB2BOutgoingInvoiceStatus) of message getB2BOutgoingInvoiceStatusRequest does not match the default value (GetB2BOutgoingInvoiceStatus)
-        [System.ServiceModel.OperationContractAttribute(Action="http://fina.hr/eracun/b2b/GetB2BOutgoingInvoiceStatus", ReplyAction="*")]
-        System.Threading.Tasks.Task<Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.getB2BOutgoingInvoiceStatusResponse> getB2BOutgoingInvoiceStatusAsync(Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.getB2BOutgoingInvoiceStatusRequest request);
-    }
 }
 #pragma warning restore 1591

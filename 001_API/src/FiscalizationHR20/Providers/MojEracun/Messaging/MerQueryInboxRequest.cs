@@ -1,0 +1,14 @@
+namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun.Messaging
+{
+    public class MerQueryInboxRequest
+    {
+        public string Username { get; set; }
+        public string Password { get; set; }
+        public string SoftwareId { get; set; }
+        public string CompanyId { get; set; }
+        public string CompanyBu { get; set; }
+
+        public string From { get; set; }
+        public string To { get; set; }
+    }
+}
