@@ -71,7 +71,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 filters.Add(documentIdRange);
             }
 
-            if (documentStatus != Enums.DocumentStatusEnum.None)
+            if (documentStatus != Enums.DocumentStatusEnum.Undefined)
             {
                 var statusCode = Map(documentStatus);
                 var documentStatusCode = new Contracts.Fina.B2BWebService.InvoiceStatusType
@@ -195,7 +195,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 var dateRange = new Contracts.Fina.B2BWebService.DateRangeType() { From = from.Value, To = to.Value };
                 filters.Add(dateRange);
             }
-            if (documentStatus != Enums.DocumentStatusEnum.None)
+            if (documentStatus != Enums.DocumentStatusEnum.Undefined)
             {
                 var statusCode = Map(documentStatus);
                 var documentStatusCode = new Contracts.Fina.B2BWebService.InvoiceStatusType
@@ -521,7 +521,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                     new Messaging.FiscalizationError("QueryInboxResponseEmpty", "QueryInbox odgovor je prazan"));
             }
 
-            if (incomingInvoices.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckType.ACCEPTED)
+            if (incomingInvoices.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
             {
                 throw new Exceptions.FiscalizationException(
                     new Messaging.FiscalizationError(
@@ -628,7 +628,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                     new Messaging.FiscalizationError("EmptyResponse", "Odgovor od providera nije moguće obraditi"));
             }
 
-            if (incomingInvoice.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckType.ACCEPTED)
+            if (incomingInvoice.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("NotAccepted", $"Zahtjev nije prihvaćen. Oznaka: {incomingInvoice.MessageAck.AckStatusCode}, Opis greške: {incomingInvoice.MessageAck.AckStatusText}"));
             }
@@ -705,7 +705,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EmptyResponse", "Odgovor od providera nije moguće obraditi"));
             }
 
-            if (getOutboundDocumentsResponse.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckType.ACCEPTED)
+            if (getOutboundDocumentsResponse.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("NotAccepted", $"Zahtjev nije prihvaćen. Oznaka: {getOutboundDocumentsResponse.MessageAck.AckStatusCode}, Opis greške: {getOutboundDocumentsResponse.MessageAck.AckStatusText}"));
             }
@@ -838,7 +838,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EmptyResponse", "Odgovor od providera nije moguće obraditi"));
             }
 
-            if (outgoingDocument.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckType.ACCEPTED)
+            if (outgoingDocument.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("NotAccepted", $"Zahtjev nije prihvaćen. Oznaka: {outgoingDocument.MessageAck.AckStatusCode}, Opis greške: {outgoingDocument.MessageAck.AckStatusText}"));
             }
@@ -920,7 +920,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EchoResponseEmpty", "Echo odgovor je prazan"));
             }
-            if (echoRespnose.MessageAck.AckStatus != Contracts.Fina.SendB2BWebService.AckType.ACCEPTED)
+            if (echoRespnose.MessageAck.AckStatus != Contracts.Fina.SendB2BWebService.AckStatusType.ACCEPTED)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EchoNotAccepted", $"Echo zahtjev nije prihvaćen. Greška: {echoRespnose.MessageAck.AckStatusText}"));
             }
@@ -934,7 +934,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("SendOutgoingInvoiceResponseEmpty", "SendOutgoingInvoice odgovor je prazan"));
             }
-            if (sendOutgoingInvoice.MessageAck.AckStatus != Contracts.Fina.SendB2BWebService.AckType.ACCEPTED)
+            if (sendOutgoingInvoice.MessageAck.AckStatus != Contracts.Fina.SendB2BWebService.AckStatusType.ACCEPTED)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("SendOutgoingInvoiceNotAccepted", $"SendOutgoingInvoice zahtjev nije prihvaćen. Oznaka: {sendOutgoingInvoice.MessageAck.AckStatusCode}, Opis greške: {sendOutgoingInvoice.MessageAck.AckStatusText}"));
             }
@@ -997,12 +997,12 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
         public void ProcessChangeOutgoingInvoiceStatusResponse(string changeOutgoingInvoiceStatusResponse)
         {
             var changeOutgoingInvoiceStatus = Helpers.Xml.XmlHelper.DeserializeSoapBody<Contracts.Fina.B2BWebService.ChangeB2BOutgoingInvoiceStatusAckMsg>(changeOutgoingInvoiceStatusResponse);
-            if (changeOutgoingInvoiceStatus.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckType.ACCEPTED)
+            if (changeOutgoingInvoiceStatus.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("ChangeOutgoingInvoiceStatusNotAccepted", $"ChangeOutgoingInvoiceStatus zahtjev nije prihvaćen. Oznaka: {changeOutgoingInvoiceStatus.MessageAck.AckStatusCode}, Opis greške: {changeOutgoingInvoiceStatus.MessageAck.AckStatusText}"));
             }
 
-            if (changeOutgoingInvoiceStatus.MessageAck.AckStatus == Contracts.Fina.B2BWebService.AckType.ACCEPTED && changeOutgoingInvoiceStatus.Error != null)
+            if (changeOutgoingInvoiceStatus.MessageAck.AckStatus == Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED && changeOutgoingInvoiceStatus.Error != null)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("ChangeOutgoingInvoiceStatusNotAccepted", $"ChangeOutgoingInvoiceStatus zahtjev nije prihvaćen. Oznaka: {changeOutgoingInvoiceStatus.Error.ErrorCode}, Opis greške: {changeOutgoingInvoiceStatus.Error.ErrorMessage}"));
             }
@@ -1119,7 +1119,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
         public void ProcessReportUndeliveredDocumentRequest(string sendB2BOutgoingInvoiceReportingResponse)
         {
             var sendOutgoingInvoiceReporting = Helpers.Xml.XmlHelper.DeserializeSoapBody<Contracts.Fina.SendB2BWebService.SendB2BOutgoingInvoiceReportingAckMsg>(sendB2BOutgoingInvoiceReportingResponse);
-            if (sendOutgoingInvoiceReporting.MessageAck.AckStatus != Contracts.Fina.SendB2BWebService.AckType.ACCEPTED)
+            if (sendOutgoingInvoiceReporting.MessageAck.AckStatus != Contracts.Fina.SendB2BWebService.AckStatusType.ACCEPTED)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("SendB2BOutgoingInvoiceReportingNotAccepted", $"SendB2BOutgoingInvoiceReporting zahtjev nije prihvaćen. Oznaka: {sendOutgoingInvoiceReporting.MessageAck.AckStatusCode}, Opis greške: {sendOutgoingInvoiceReporting.MessageAck.AckStatusText}"));
             }
@@ -1158,7 +1158,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EmptyResponse", "Odgovor od providera nije moguće obraditi"));
             }
 
-            if (sendOutgoingInvoiceFiskStatus.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckType.ACCEPTED)
+            if (sendOutgoingInvoiceFiskStatus.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("NotAccepted", $"Zahtjev nije prihvaćen. Oznaka: {sendOutgoingInvoiceFiskStatus.MessageAck.AckStatusCode}, Opis greške: {sendOutgoingInvoiceFiskStatus.MessageAck.AckStatusText}"));
             }
