@@ -10,7 +10,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Helpers
     {
         public static string Convert(string json)
         {
-            JToken token = JToken.Parse(json);
+            // dates stay the ISO strings they were written as, not DateTimes printed in the current culture
+            JToken token = JsonConvert.DeserializeObject<JToken>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             Dictionary<string, string> dict = new Dictionary<string, string>();
 
             Flatten(token, dict, null);
