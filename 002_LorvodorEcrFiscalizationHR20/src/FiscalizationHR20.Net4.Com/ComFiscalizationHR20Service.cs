@@ -264,7 +264,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com
       }
     }
 
-    public GetApiUsageResponse RegisterOrganization(GetApiUsageInfoRequest comRequest)
+    public GetApiUsageResponse GetApiUsageInfo(GetApiUsageInfoRequest comRequest)
     {
       try
       {

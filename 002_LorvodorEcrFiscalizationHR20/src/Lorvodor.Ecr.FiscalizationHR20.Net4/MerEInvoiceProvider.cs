@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Lorvodor.Ecr.FiscalizationHR20.Enums;
 using Lorvodor.Ecr.FiscalizationHR20.Exceptions;
-using Lorvodor.Ecr.FiscalizationHR20.Extensions;
-using Lorvodor.Ecr.FiscalizationHR20.Localization;
 using Lorvodor.Ecr.FiscalizationHR20.Models;
 using Lorvodor.Ecr.FiscalizationHR20.Models.Documents;
-using Lorvodor.Ecr.FiscalizationHR20.Models.Other;
-using Lorvodor.Ecr.FiscalizationHR20.Providers.EracunMer.Helpers;
-using Lorvodor.Ecr.FiscalizationHR20.Providers.EracunMer.Validation;
 using Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun;
 using Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun.Messaging;
 using Lorvodor.Ecr.FiscalizationHR20.Messaging;
@@ -26,11 +21,17 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
         private const string DEMO_URL = "https://demo.moj-eracun.hr";
         private const string PRODUCTION_URL = "https://www.moj-eracun.hr";
+        private const string CUSTOM_API_URL_SETTING_KEY = "MerEInvoice.CustomApiUrl";
 
-        public MerEInvoiceProvider(FiscalizationProviderSettings settings) : base(FiscalizationProviderType.MojEracun, settings)
+        public MerEInvoiceProvider(FiscalizationProviderSettings settings) : base(FiscalizationProviderType.MojERacun, settings)
         {
             _messageHandler = new MojERacunMessageHandler(ProviderSettings);
             _apiBaseUrl = settings.IsProduction ? PRODUCTION_URL : DEMO_URL;
+
+            if (settings.ProviderCustomConfiguration != null && settings.ProviderCustomConfiguration.ContainsKey(CUSTOM_API_URL_SETTING_KEY))
+            {
+                _apiBaseUrl = settings.ProviderCustomConfiguration[CUSTOM_API_URL_SETTING_KEY];
+            }
         }
         
         MerEInvoiceProvider()

@@ -7,6 +7,7 @@ using Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.EPoslovanje;
 using Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina;
 using Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.LorvodorERacun;
 using Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.MojERacun;
+using Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Test;
 using System.Net.Http;
 
 namespace Lorvodor.Ecr.FiscalizationHR20.Net8;
@@ -212,10 +213,11 @@ internal static class FiscalizationProviderFactory
     public static FiscalizationProviderBase Create(FiscalizationHttpClient httpClient, FiscalizationProviderSettings settings)
     => settings.ProviderType switch
     {
-        FiscalizationProviderType.ePorezna => new MerEInvoiceProvider(httpClient, settings),
+        FiscalizationProviderType.MojERacun => new MerEInvoiceProvider(httpClient, settings),
         FiscalizationProviderType.Fina => new FinaEInvoiceProvider(httpClient, settings),
-        FiscalizationProviderType.Lorvodor => new LorvodorEInvoiceProvider(httpClient, settings),
+        FiscalizationProviderType.LorvodorERacun => new LorvodorEInvoiceProvider(httpClient, settings),
         FiscalizationProviderType.EPoslovanje => new EPoslovanjeEInvoiceProvider(httpClient, settings),
+        FiscalizationProviderType.Test => new TestEInvoiceProvider(settings),
         _ => throw new NotSupportedException($"The provider type '{settings.ProviderType.ToString()}' is not supported.")
     };
 }

@@ -11,9 +11,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com
         {
             try
             {
-                var modelRequest = ComMessagingMapper.MapToModel(comRequest);
+                var modelRequest = ComMapper.MapToModel(comRequest);
                 var service = new Fiscalization20HRService();
-                return ComMessagingMapper.MapToCom(service.ValidateProviderConfiguration(modelRequest));
+                return ComMapper.MapToCom(service.ValidateProviderConfiguration(modelRequest));
             }
             catch (Exception ex)
             {
@@ -29,9 +29,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com
         {
             try
             {
-                var modelRequest = ComMessagingMapper.MapToModel(comRequest);
+                var modelRequest = ComMapper.MapToModel(comRequest);
                 var service = new Fiscalization20HRService();
-                return ComMessagingMapper.MapToCom(service.Echo(modelRequest));
+                return ComMapper.MapToCom(service.Echo(modelRequest));
             }
             catch (Exception ex)
             {
@@ -47,9 +47,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com
         {
             try
             {
-                var modelRequest = ComMessagingMapper.MapToModel(comRequest);
+                var modelRequest = ComMapper.MapToModel(comRequest);
                 var service = new Fiscalization20HRService();
-                return ComMessagingMapper.MapToCom(service.SendOutgoingDocument(modelRequest));
+                return ComMapper.MapToCom(service.SendOutgoingDocument(modelRequest));
             }
             catch (Exception ex)
             {
@@ -65,9 +65,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com
         {
             try
             {
-                var modelRequest = ComMessagingMapper.MapToModel(comRequest);
+                var modelRequest = ComMapper.MapToModel(comRequest);
                 var service = new Fiscalization20HRService();
-                return ComMessagingMapper.MapToCom(service.QueryInbox(modelRequest));
+                return ComMapper.MapToCom(service.QueryInbox(modelRequest));
             }
             catch (Exception ex)
             {
@@ -83,9 +83,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com
         {
             try
             {
-                var modelRequest = ComMessagingMapper.MapToModel(comRequest);
+                var modelRequest = ComMapper.MapToModel(comRequest);
                 var service = new Fiscalization20HRService();
-                return ComMessagingMapper.MapToCom(service.GetIncomingDocument(modelRequest));
+                return ComMapper.MapToCom(service.GetIncomingDocument(modelRequest));
             }
             catch (Exception ex)
             {
@@ -101,9 +101,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com
         {
             try
             {
-                var modelRequest = ComMessagingMapper.MapToModel(comRequest);
+                var modelRequest = ComMapper.MapToModel(comRequest);
                 var service = new Fiscalization20HRService();
-                return ComMessagingMapper.MapToCom(service.QueryOutbox(modelRequest));
+                return ComMapper.MapToCom(service.QueryOutbox(modelRequest));
             }
             catch (Exception ex)
             {
@@ -119,9 +119,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com
         {
             try
             {
-                var modelRequest = ComMessagingMapper.MapToModel(comRequest);
+                var modelRequest = ComMapper.MapToModel(comRequest);
                 var service = new Fiscalization20HRService();
-                return ComMessagingMapper.MapToCom(service.GetOutgoingDocument(modelRequest));
+                return ComMapper.MapToCom(service.GetOutgoingDocument(modelRequest));
             }
             catch (Exception ex)
             {
@@ -137,9 +137,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com
         {
             try
             {
-                var modelRequest = ComMessagingMapper.MapToModel(comRequest);
+                var modelRequest = ComMapper.MapToModel(comRequest);
                 var service = new Fiscalization20HRService();
-                return ComMessagingMapper.MapToCom(service.ChangeIncomingDocumentStatus(modelRequest));
+                return ComMapper.MapToCom(service.ChangeIncomingDocumentStatus(modelRequest));
             }
             catch (Exception ex)
             {
@@ -155,9 +155,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com
         {
             try
             {
-                var modelRequest = ComMessagingMapper.MapToModel(comRequest);
+                var modelRequest = ComMapper.MapToModel(comRequest);
                 var service = new Fiscalization20HRService();
-                return ComMessagingMapper.MapToCom(service.MarkInvoiceAsPaid(modelRequest));
+                return ComMapper.MapToCom(service.MarkInvoiceAsPaid(modelRequest));
             }
             catch (Exception ex)
             {

@@ -8,7 +8,6 @@ using Lorvodor.Ecr.FiscalizationHR20.Messaging;
 using Lorvodor.Ecr.FiscalizationHR20.Models;
 using Lorvodor.Ecr.FiscalizationHR20.Net4.Helpers.Http;
 using Lorvodor.Ecr.FiscalizationHR20.Providers.Fina;
-using Lorvodor.Ecr.FiscalizationHR20.Providers.Fina.Interfaces;
 using Lorvodor.Ecr.FiscalizationHR20.Providers.Fina.Models;
 namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 {
@@ -36,11 +35,11 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
         private readonly string _wsBaseReceiveUrl;
 
         public FinaEInvoiceProvider(FiscalizationProviderSettings settings)
-            : base(FiscalizationProviderType.FinaEInvoice, settings)
+            : base(FiscalizationProviderType.Fina, settings)
         {
             _messageHandler = new FinaMessageHandler(ProviderSettings);
-            _wsBaseSendUrl = settings.IsProduction ? SEND_PRODUCTION_URL : SEND_DEMO_URL;
-            _wsBaseReceiveUrl = settings.IsProduction ? RECEIVE_PRODUCTION_URL : RECEIVE_DEMO_URL;
+            _wsBaseSendUrl = GetServiceUrl("Fina.SendService.Url", settings.IsProduction ? SEND_PRODUCTION_URL : SEND_DEMO_URL);
+            _wsBaseReceiveUrl = GetServiceUrl("Fina.ReceiveService.Url", settings.IsProduction ? RECEIVE_PRODUCTION_URL : RECEIVE_DEMO_URL);
         }
 
         private FinaEInvoiceProvider()
@@ -515,6 +514,19 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
             return ProviderSettings.IsProduction ? SIGN_API_PRODUCTION_URL : SIGN_API_DEMO_URL;
         }
 
+        private string GetServiceUrl(string key, string defaultUrl)
+        {
+            if (ProviderSettings.ProviderCustomConfiguration != null &&
+                ProviderSettings.ProviderCustomConfiguration.ContainsKey(key))
+            {
+                var url = ProviderSettings.ProviderCustomConfiguration[key];
+                if (!string.IsNullOrEmpty(url))
+                    return url;
+            }
+
+            return defaultUrl;
+        }
+
         private string GetSignApiToken()
         {
             if (ProviderSettings.ProviderCustomConfiguration != null &&
@@ -636,7 +648,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                     var requestJson = _messageHandler.BuildGetOutgoingInvoiceListRequest(
                         request.DocumentIssueDate,
                         request.DocumentIssueDate.AddDays(1).AddTicks(-1),
-                        DocumentStatusEnum.All,
+                        DocumentStatusEnum.Undefined,
                         null);
 
                     string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);
@@ -672,7 +684,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                     var requestJson = _messageHandler.BuildGetIncomingInvoiceListRequest(
                         request.DocumentIssueDate,
                         request.DocumentIssueDate.AddDays(1).AddTicks(-1),
-                        DocumentStatusEnum.All,
+                        DocumentStatusEnum.Undefined,
                         null);
 
                     string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);

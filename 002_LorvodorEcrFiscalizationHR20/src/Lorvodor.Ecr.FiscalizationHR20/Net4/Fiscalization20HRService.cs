@@ -143,7 +143,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                     {
                         switch (authenticationType)
                         {
-                            case ProviderAuthenticationTypeEnum.UserPassword:
+                            case ProviderAuthenticationTypeEnum.UsernamePassword:
                                 if (string.IsNullOrWhiteSpace(settings.Authentication.Username))
                                 {
                                     errors.Add(new FiscalizationError("UserNameMissing", "Korisničko ime nije definirano"));

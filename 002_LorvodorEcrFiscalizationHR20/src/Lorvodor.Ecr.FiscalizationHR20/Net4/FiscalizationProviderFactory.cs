@@ -12,15 +12,15 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
         {
             switch (settings.ProviderType)
             {
-                case FiscalizationProviderType.MerEInvoice:
+                case FiscalizationProviderType.MojERacun:
                     return new MerEInvoiceProvider(settings);
-                case FiscalizationProviderType.FinaEInvoice:
+                case FiscalizationProviderType.Fina:
                     return new FinaEInvoiceProvider(settings);
-                case FiscalizationProviderType.LorvodorEInvoice:
+                case FiscalizationProviderType.LorvodorERacun:
                     return new LorvodorEInvoiceProvider(settings);
                 case FiscalizationProviderType.EPoslovanje:
                     return new Providers.EPoslovanje.EPoslovanjeEInvoiceProvider(settings);
-                case FiscalizationProviderType.TestProvider:
+                case FiscalizationProviderType.Test:
                     return new TestEInvoiceProvider(settings);
                 default:
                     throw new NotSupportedException($"The provider type '{settings.ProviderType}' is not supported.");

@@ -219,7 +219,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                 response.ProviderRawResponse = rawResponse;
 
                 response.DocumentIdentifier = document.DocumentIdentifier;
-                response.DocumentStatus = DocumentStatusEnum.Unknown;
+                response.DocumentStatus = DocumentStatusEnum.Undefined;
                 response.Document = document;
                 response.OriginalXmlDocument = rawResponse;
                 response.Success = true;
@@ -320,7 +320,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                 response.ProviderRawResponse = rawResponse;
 
                 response.DocumentIdentifier = document.DocumentIdentifier;
-                response.DocumentStatus = DocumentStatusEnum.Unknown;
+                response.DocumentStatus = DocumentStatusEnum.Undefined;
                 response.Document = document;
                 response.OriginalXmlDocument = rawResponse;
                 response.Success = true;
@@ -573,19 +573,19 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
                     if (metric.MetricName == "documents/total")
                     {
-                        usageMetric.MetricType = ApiUsageMetricType.InvoicesTotal;
+                        usageMetric.MetricType = ApiUsageMetricType.TotalDocuments;
                     }
                     else if (metric.MetricName == "documents/out")
                     {
-                        usageMetric.MetricType = ApiUsageMetricType.InvoicesOut;
+                        usageMetric.MetricType = ApiUsageMetricType.SentDocuments;
                     }
                     else if (metric.MetricName == "documents/in")
                     {
-                        usageMetric.MetricType = ApiUsageMetricType.InvoicesIn;
+                        usageMetric.MetricType = ApiUsageMetricType.ReceivedDocuments;
                     }
                     else
                     {
-                        usageMetric.MetricType = ApiUsageMetricType.Other;
+                        usageMetric.MetricType = ApiUsageMetricType.Unknown;
                     }
                     response.Metrics.Add(usageMetric);
                 }

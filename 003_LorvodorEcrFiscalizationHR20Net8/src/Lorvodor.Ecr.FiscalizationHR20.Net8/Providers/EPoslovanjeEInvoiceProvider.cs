@@ -24,8 +24,8 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
     private EPoslovanjeMessageHandler _messageHandler;
 
     private const string CUSTOM_API_URL_SETTING_KEY = "EPoslovanje.CustomApiUrl";
-    private const string DEMO_URL = "https://test.eposlovanje.hr/";
-    private const string PRODUCTION_URL = "https://eracun.eposlovanje.hr/";
+    private const string DEMO_URL = "https://test.eposlovanje.hr";
+    private const string PRODUCTION_URL = "https://eracun.eposlovanje.hr";
 
 
     private string _apiBaseUrl;
@@ -352,7 +352,7 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
         {
             var issueDate = request.DocumentIssueDate;
             
-            if (request.DocumentDirection == DocumentDirectionEnum.InputDocument)
+            if (request.DocumentDirection == DocumentDirectionEnum.Incoming)
             {
                 QueryInboxRequest queryInboxRequest = new QueryInboxRequest
                 {
@@ -379,7 +379,7 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
                         {
                             response.ElectronicIds = documentsWithSupplierDocumentId
                                 .OrderBy(d => d.DateInserted)
-                                .Select(d => d.SupplierDocumentId).ToList();
+                                .Select(d => d.DocumentId).ToList();
                         }
                     }
                     else
@@ -414,7 +414,7 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
                             {
                                 response.ElectronicIds = documentsWithSupplierDocumentId
                                     .OrderBy(d => d.DateInserted)
-                                    .Select(d => d.SupplierDocumentId).ToList();
+                                    .Select(d => d.DocumentId).ToList();
                             }
                         }
                         else
@@ -473,8 +473,8 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
                 
                 response.OriginalXmlDocument = invoiceXml;
                 response.Document = document;
-                response.DocumentIdentifier = document.DocumentIdentifier;
-                response.DocumentStatus = DocumentStatusEnum.Deferred;
+                response.DocumentIdentifier = request.DocumentIdentifier;
+                response.DocumentStatus = DocumentStatusEnum.Undefined;
             }
             else
             {
@@ -588,8 +588,8 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
                 
                 response.OriginalXmlDocument = responseXml;
                 response.Document = document;
-                response.DocumentIdentifier = document.DocumentIdentifier;
-                response.DocumentStatus = DocumentStatusEnum.Deferred;
+                response.DocumentIdentifier = request.DocumentIdentifier;
+                response.DocumentStatus = DocumentStatusEnum.Undefined;
             }
             else
             {
@@ -722,8 +722,8 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
         catch (Exception e)
         {
             response.Success = false;
-            var error = new FiscalizationError("GetIncomingDocumentFailed",
-                $"GetIncomingDocument zahtjev nije prošao. Ex: {e.ToString()}");
+            var error = new FiscalizationError("MarkAsPaidFailed",
+                $"MarkInvoiceAsPaid zahtjev nije prošao. Ex: {e.ToString()}");
             response.Errors.Add(error);
             return response;
         }

@@ -12,7 +12,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Test
     // test provider za testiranje integracija i unit testova, sve metode vraćaju simulirane odgovore
     internal class TestEInvoiceProvider : FiscalizationProviderBase
     {
-        public TestEInvoiceProvider(FiscalizationProviderSettings settings) : base(FiscalizationProviderType.TestEInvoice, settings)
+        public TestEInvoiceProvider(FiscalizationProviderSettings settings) : base(FiscalizationProviderType.Test, settings)
         {
             // Load test files from folder if TestEInvoiceProvider.FolderPath is specified in ProviderCustomConfiguration
             if (!_filesInitialized && settings.ProviderCustomConfiguration != null && 
@@ -86,7 +86,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Test
                                 BuyerId = GetBuyerTaxNumber(document),
                                 BuyerName = GetBuyerName(document),
                                 Document = document,
-                                DocumentStatus = DocumentStatusEnum.Delivered,
+                                DocumentStatus = DocumentStatusEnum.Received,
                                 PayableAmount = GetPayableAmount(document),
                                 PartialAmount = 0,
                                 Timestamp = DateTime.Now,
@@ -308,12 +308,12 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Test
                     if (paidAmount < document.PayableAmount)
                     {
                         // Partial payment
-                        document.DocumentStatus = DocumentStatusEnum.PartiallyPaid;
+                        document.DocumentStatus = DocumentStatusEnum.PaymentPartiallyFulfilled;
                     }
                     else
                     {
                         // Full payment
-                        document.DocumentStatus = DocumentStatusEnum.Paid;
+                        document.DocumentStatus = DocumentStatusEnum.PaymentFulfilled;
                     }
 
                     document.Timestamp = DateTime.Now;
@@ -345,7 +345,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Test
                         .Where(d => d.BuyerId == buyerTaxNumber);
 
                     // Apply status filter if specified
-                    if (filterStatus != DocumentStatusEnum.None)
+                    if (filterStatus != DocumentStatusEnum.Undefined)
                     {
                         filteredDocuments = filteredDocuments.Where(d => d.DocumentStatus == filterStatus);
                     }
@@ -394,7 +394,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Test
                         .Where(d => d.SupplierId == supplierTaxNumber);
 
                     // Apply status filter if specified
-                    if (filterStatus != DocumentStatusEnum.None)
+                    if (filterStatus != DocumentStatusEnum.Undefined)
                     {
                         filteredDocuments = filteredDocuments.Where(d => d.DocumentStatus == filterStatus);
                     }
@@ -442,9 +442,13 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Test
                     DocumentId = Guid.NewGuid().ToString(),
                     SupplierInvoiceId = request.SupplierInvoiceId,
                     SupplierId = taxNumber,
+                    SupplierName = GetSupplierName(request.Document),
                     BuyerId = request.BuyerId,
+                    BuyerName = GetBuyerName(request.Document),
                     Document = request.Document,
-                    DocumentStatus = DocumentStatusEnum.Delivered,
+                    DocumentDate = GetDocumentDate(request.Document),
+                    DocumentIssued = GetDocumentDateTimeIssued(request.Document),
+                    DocumentStatus = DocumentStatusEnum.Received,
                     PayableAmount = payableAmount,
                     PartialAmount = 0,
                     Timestamp = DateTime.Now
@@ -830,6 +834,24 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Test
             return response;
         }
 
+        public override GetOutgoingDocumentFiskStatusResponse GetOutgoingDocumentFiskStatus(GetOutgoingDocumentFiskStatusRequest request)
+        {
+            var response = new GetOutgoingDocumentFiskStatusResponse();
+            var er = new FiscalizationError("OperationNotSupported", "Provider ne podržava ovu operaciju");
+            response.Errors.Add(er);
+            response.Success = false;
+            return response;
+        }
+
+        public override GetIncomingDocumentFiskStatusResponse GetIncomingDocumentFiskStatus(GetIncomingDocumentFiskStatusRequest request)
+        {
+            var response = new GetIncomingDocumentFiskStatusResponse();
+            var er = new FiscalizationError("OperationNotSupported", "Provider ne podržava ovu operaciju");
+            response.Errors.Add(er);
+            response.Success = false;
+            return response;
+        }
+
         public override GetDocumentVisualizationResponse GetDocumentVisualization(GetDocumentVisualizationRequest request)
         {
             var response = new GetDocumentVisualizationResponse();
@@ -858,7 +880,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Test
 
             public DocumentData()
             {
-                DocumentStatus = DocumentStatusEnum.Delivered;
+                DocumentStatus = DocumentStatusEnum.Received;
                 Timestamp = DateTime.Now;
                 PartialAmount = 0;
                 PayableAmount = 0;

@@ -5,7 +5,6 @@ using System.Linq;
 using Lorvodor.Ecr.FiscalizationHR20.Enums;
 using Lorvodor.Ecr.FiscalizationHR20.Messaging;
 using Lorvodor.Ecr.FiscalizationHR20.Models;
-using Lorvodor.Ecr.FiscalizationHR20.Models.Crs;
 using Lorvodor.Ecr.FiscalizationHR20.Models.Documents;
 using Lorvodor.Ecr.FiscalizationHR20.Contracts.Ubl;
 
@@ -22,7 +21,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
     /// </summary>
     /// <param name="settings">Postavke providera (OIB, poslovnica, token, endpoint URL)</param>
     public TestEInvoiceProvider(FiscalizationProviderSettings settings) 
-        : base(FiscalizationProviderType.MOCKED, settings)
+        : base(FiscalizationProviderType.Test, settings)
     {
         // Učitaj test XML datoteke iz mape samo jednom pri inicijalizaciji
         if (!_filesInitialized && settings.ProviderCustomConfiguration is not null &&
@@ -77,7 +76,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
                             BuyerId = GetBuyerTaxNumber(document),
                             BuyerName = GetBuyerName(document),
                             Document = document,
-                            DocumentStatus = DocumentStatusEnum.SENT,
+                            DocumentStatus = DocumentStatusEnum.Received,
                             PayableAmount = GetPayableAmount(document),
                             PartialAmount = 0,
                             Timestamp = DateTime.Now,
@@ -252,11 +251,11 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
                 // Ako je paid amount < payable amount, označi kao partial payment
                 if (paidAmount < documentData.PayableAmount)
                 {
-                    documentData.DocumentStatus = DocumentStatusEnum.XML_INVOICE_PARTIALLY_DONE;
+                    documentData.DocumentStatus = DocumentStatusEnum.PaymentPartiallyFulfilled;
                 }
                 else
                 {
-                    documentData.DocumentStatus = DocumentStatusEnum.XML_INVOICE_DONE;
+                    documentData.DocumentStatus = DocumentStatusEnum.PaymentFulfilled;
                 }
 
                 documentData.Timestamp = DateTime.Now;
@@ -289,7 +288,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
                     .Where(d => d.BuyerId == buyerTaxNumber);
 
                 // Opcionalni filter po statusu
-                if (filterStatus != DocumentStatusEnum.None)
+                if (filterStatus != DocumentStatusEnum.Undefined)
                 {
                     filteredDocuments = filteredDocuments.Where(d => d.DocumentStatus == filterStatus);
                 }
@@ -340,7 +339,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
                 var filteredDocuments = _documents.Values
                     .Where(d => d.SupplierId == supplierTaxNumber);
 
-                if (filterStatus != DocumentStatusEnum.None)
+                if (filterStatus != DocumentStatusEnum.Undefined)
                 {
                     filteredDocuments = filteredDocuments
                         .Where(d => d.DocumentStatus == filterStatus);
@@ -394,7 +393,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
                 SupplierId = supplierTaxNumber,
                 BuyerId = request.BuyerId, // Već kompletna OIB:ID formatiran
                 Document = request.Document,
-                DocumentStatus = DocumentStatusEnum.SENT,
+                DocumentStatus = DocumentStatusEnum.Received,
                 PayableAmount = payableAmount,
                 PartialAmount = 0,
                 Timestamp = DateTime.Now
@@ -522,12 +521,12 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
         if (document == null)
             return 0;
 
-        if (document.DocumentType == DocumentTypeEnum.INVOICE && document.Invoice is not null)
+        if (document.DocumentType == DocumentTypeEnum.Invoice && document.Invoice is not null)
         {
             return document.Invoice.LegalMonetaryTotal?.PayableAmount?.Value ?? 0;
         }
 
-        if (document.DocumentType == DocumentTypeEnum.CREDIT_NOTE && document.CreditNote is not null)
+        if (document.DocumentType == DocumentTypeEnum.CreditNote && document.CreditNote is not null)
         {
             return document.CreditNote.LegalMonetaryTotal?.PayableAmount?.Value ?? 0;
         }
@@ -543,12 +542,12 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
         if (document == null)
             return null;
 
-        if (document.DocumentType == DocumentTypeEnum.INVOICE && document.Invoice is not null)
+        if (document.DocumentType == DocumentTypeEnum.Invoice && document.Invoice is not null)
         {
             return document.Invoice.ID.Value;
         }
 
-        if (document.DocumentType == DocumentTypeEnum.CREDIT_NOTE && document.CreditNote is not null)
+        if (document.DocumentType == DocumentTypeEnum.CreditNote && document.CreditNote is not null)
         {
             return document.CreditNote.ID.Value;
         }
@@ -564,12 +563,12 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
         if (document == null)
             return null;
 
-        if (document.DocumentType == DocumentTypeEnum.INVOICE && document.Invoice is not null)
+        if (document.DocumentType == DocumentTypeEnum.Invoice && document.Invoice is not null)
         {
             return $"{document.Invoice.AccountingSupplierParty.Party.EndpointID.schemeID}:{document.Invoice.AccountingSupplierParty.Party.EndpointID.Value}";
         }
 
-        if (document.DocumentType == DocumentTypeEnum.CREDIT_NOTE && document.CreditNote is not null)
+        if (document.DocumentType == DocumentTypeEnum.CreditNote && document.CreditNote is not null)
         {
             return $"{document.CreditNote.AccountingSupplierParty.Party.EndpointID.schemeID}:{document.CreditNote.AccountingSupplierParty.Party.EndpointID.Value}";
         }
@@ -585,12 +584,12 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
         if (document == null)
             return null;
 
-        if (document.DocumentType == DocumentTypeEnum.INVOICE && document.Invoice is not null)
+        if (document.DocumentType == DocumentTypeEnum.Invoice && document.Invoice is not null)
         {
             return $"{document.Invoice.AccountingCustomerParty.Party.EndpointID.schemeID}:{document.Invoice.AccountingCustomerParty.Party.EndpointID.Value}";
         }
 
-        if (document.DocumentType == DocumentTypeEnum.CREDIT_NOTE && document.CreditNote is not null)
+        if (document.DocumentType == DocumentTypeEnum.CreditNote && document.CreditNote is not null)
         {
             return $"{document.CreditNote.AccountingCustomerParty.Party.EndpointID.schemeID}:{document.CreditNote.AccountingCustomerParty.Party.EndpointID.Value}";
         }
@@ -606,12 +605,12 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
         if (document == null)
             return DateTime.MinValue.Date;
 
-        if (document.DocumentType == DocumentTypeEnum.INVOICE && document.Invoice is not null)
+        if (document.DocumentType == DocumentTypeEnum.Invoice && document.Invoice is not null)
         {
             return document.Invoice.IssueDate.Value;
         }
 
-        if (document.DocumentType == DocumentTypeEnum.CREDIT_NOTE && document.CreditNote is not null)
+        if (document.DocumentType == DocumentTypeEnum.CreditNote && document.CreditNote is not null)
         {
             return document.CreditNote.IssueDate.Value;
         }
@@ -627,7 +626,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
         if (document == null)
             return DateTime.MinValue;
 
-        if (document.DocumentType == DocumentTypeEnum.INVOICE && document.Invoice is not null)
+        if (document.DocumentType == DocumentTypeEnum.Invoice && document.Invoice is not null)
         {
             var issueDate = document.Invoice.IssueDate?.Value ?? DateTime.MinValue.Date;
             if (document.Invoice.IssueTime is not null && 
@@ -640,7 +639,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
             return issueDate;
         }
 
-        if (document.DocumentType == DocumentTypeEnum.CREDIT_NOTE && document.CreditNote is not null)
+        if (document.DocumentType == DocumentTypeEnum.CreditNote && document.CreditNote is not null)
         {
             var issueDate = document.CreditNote.IssueDate?.Value ?? DateTime.MinValue.Date;
             if (document.CreditNote.IssueTime is not null && 
@@ -664,7 +663,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
         if (document == null)
             return null;
 
-        if (document.DocumentType == DocumentTypeEnum.INVOICE && document.Invoice is not null)
+        if (document.DocumentType == DocumentTypeEnum.Invoice && document.Invoice is not null)
         {
             var party = document.Invoice.AccountingCustomerParty?.Party;
             if (party != null)
@@ -689,7 +688,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
                 }
             }
         }
-        else if (document.DocumentType == DocumentTypeEnum.CREDIT_NOTE && document.CreditNote is not null)
+        else if (document.DocumentType == DocumentTypeEnum.CreditNote && document.CreditNote is not null)
         {
             var party = document.CreditNote.AccountingCustomerParty?.Party;
             if (party != null)
@@ -726,7 +725,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
         if (document == null)
             return null;
 
-        if (document.DocumentType == DocumentTypeEnum.INVOICE && document.Invoice is not null)
+        if (document.DocumentType == DocumentTypeEnum.Invoice && document.Invoice is not null)
         {
             var party = document.Invoice.AccountingSupplierParty?.Party;
             if (party != null)
@@ -747,7 +746,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
                 }
             }
         }
-        else if (document.DocumentType == DocumentTypeEnum.CREDIT_NOTE && document.CreditNote is not null)
+        else if (document.DocumentType == DocumentTypeEnum.CreditNote && document.CreditNote is not null)
         {
             var party = document.CreditNote.AccountingSupplierParty?.Party;
             if (party != null)
@@ -920,6 +919,30 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
         return response;
     }
 
+    /// <summary>
+    /// Dohvaća status fiskalizacije izlaznog dokumenta (nije podržano u test modu)
+    /// </summary>
+    public override GetOutgoingDocumentFiskStatusResponse GetOutgoingDocumentFiskStatus(GetOutgoingDocumentFiskStatusRequest request)
+    {
+        var response = new GetOutgoingDocumentFiskStatusResponse();
+        var error = new FiscalizationError("OperationNotSupported", "Provider ne podržava ovu operaciju");
+        response.Errors.Add(error);
+        response.Success = false;
+        return response;
+    }
+
+    /// <summary>
+    /// Dohvaća status fiskalizacije ulaznog dokumenta (nije podržano u test modu)
+    /// </summary>
+    public override GetIncomingDocumentFiskStatusResponse GetIncomingDocumentFiskStatus(GetIncomingDocumentFiskStatusRequest request)
+    {
+        var response = new GetIncomingDocumentFiskStatusResponse();
+        var error = new FiscalizationError("OperationNotSupported", "Provider ne podržava ovu operaciju");
+        response.Errors.Add(error);
+        response.Success = false;
+        return response;
+    }
+
     #region In-memory storage
 
     private class DocumentData
@@ -941,7 +964,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
 
         public DocumentData()
         {
-            DocumentStatus = DocumentStatusEnum.SENT;
+            DocumentStatus = DocumentStatusEnum.Received;
             Timestamp = DateTime.Now;
             PartialAmount = 0;
             PayableAmount = 0;

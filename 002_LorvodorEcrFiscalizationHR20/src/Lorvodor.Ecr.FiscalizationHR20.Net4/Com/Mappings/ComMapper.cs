@@ -103,7 +103,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Mappings
 			if (request == null)
 				return null;
 
-			var document = new ElectronicDocument(request.DocumentXml, validateSchema: false);
+			var document = new ElectronicDocument(request.DocumentXml, false);
 
 			return new SendOutgoingDocumentRequest
 			{
@@ -230,7 +230,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Mappings
 				Errors = MapToCom(response.Errors),
 				DocumentIdentifier = response.DocumentIdentifier,
 				DocumentStatus = response.DocumentStatus,
-				DocumentXml = response.Document.SerializeToXmlString(),
+				DocumentXml = response.Document?.SerializeToXmlString(),
 				ProviderRawRequest = response.ProviderRawRequest,
 				ProviderRawResponse = response.ProviderRawResponse,
 				AdditionalData = MapToComModels(response.AdditionalData),
@@ -305,7 +305,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Mappings
 				Errors = MapToCom(response.Errors),
 				DocumentIdentifier = response.DocumentIdentifier,
 				DocumentStatus = response.DocumentStatus,
-				DocumentXml = response.Document.SerializeToXmlString(),
+				DocumentXml = response.Document?.SerializeToXmlString(),
 				OriginalDocumentXml = response.OriginalXmlDocument,
 				ProviderRawRequest = response.ProviderRawRequest,
 				ProviderRawResponse = response.ProviderRawResponse,
@@ -828,7 +828,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Mappings
 			if (request == null)
 				return null;
 
-			var document = new ElectronicDocument(request.DocumentXml, validateSchema: false);
+			var document = new ElectronicDocument(request.DocumentXml, false);
 
 			return new ReportUndeliveredDocumentRequest
 			{

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using Lorvodor.Ecr.FiscalizationHR20.Telemetry;
 using Lorvodor.Ecr.FiscalizationHR20.Enums;
 using Lorvodor.Ecr.FiscalizationHR20.Models.Documents;
 
@@ -39,12 +38,12 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
         private const string SIGN_API_PRODUCTION_KEY = "<sign-api-token>";
 
         public FinaEInvoiceProvider(FiscalizationHttpClient customHttpClient, FiscalizationProviderSettings settings)
-            : base(FiscalizationProviderType.FinaEInvoiceProvider, settings)
+            : base(FiscalizationProviderType.Fina, settings)
         {
             _messageHandler = new FinaMessageHandler(ProviderSettings);
             _httpClient = customHttpClient;
-            _wsBaseSendUrl = settings.IsProduction ? SEND_PRODUCTION_URL : SEND_DEMO_URL;
-            _wsBaseReceiveUrl = settings.IsProduction ? RECEIVE_PRODUCTION_URL : RECEIVE_DEMO_URL;
+            _wsBaseSendUrl = GetServiceUrl("Fina.SendService.Url", settings.IsProduction ? SEND_PRODUCTION_URL : SEND_DEMO_URL);
+            _wsBaseReceiveUrl = GetServiceUrl("Fina.ReceiveService.Url", settings.IsProduction ? RECEIVE_PRODUCTION_URL : RECEIVE_DEMO_URL);
         }
 
         private FinaEInvoiceProvider()
@@ -82,7 +81,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                 var rawResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 response.ProviderRawResponse = rawResponse;
 
-                _ = _messageHandler.ProcessEchoResponse(rawResponse);
+                _messageHandler.ProcessEchoResponse(rawResponse);
 
                 response.Success = true;
 
@@ -134,7 +133,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                 var rawResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 response.ProviderRawResponse = rawResponse;
 
-                _ = _messageHandler.ProcessChangeB2BIncomingInvoiceStatus(rawResponse);
+                _messageHandler.ProcessChangeB2BIncomingInvoiceStatus(rawResponse);
 
                 response.Success = true;
 
@@ -300,7 +299,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                 var rawResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 response.ProviderRawResponse = rawResponse;
 
-                _ = _messageHandler.ProcessChangeOutgoingInvoiceStatusResponse(rawResponse);
+                _messageHandler.ProcessChangeOutgoingInvoiceStatusResponse(rawResponse);
 
                 response.Success = true;
 
@@ -570,6 +569,21 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                 : SIGN_API_DEMO_URL;
         }
 
+        private string GetServiceUrl(string key, string defaultUrl)
+        {
+            if (ProviderSettings.ProviderCustomConfiguration != null &&
+                ProviderSettings.ProviderCustomConfiguration.ContainsKey(key))
+            {
+                var customUrl = ProviderSettings.ProviderCustomConfiguration[key];
+                if (!string.IsNullOrEmpty(customUrl))
+                {
+                    return customUrl;
+                }
+            }
+
+            return defaultUrl;
+        }
+
         private string GetSignApiToken()
         {
             if (ProviderSettings.ProviderCustomConfiguration != null &&
@@ -660,7 +674,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                 var rawResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 response.ProviderRawResponse = rawResponse;
 
-                _ = _messageHandler.ProcessReportUndeliveredDocumentRequest(rawResponse);
+                _messageHandler.ProcessReportUndeliveredDocumentRequest(rawResponse);
 
                 response.Success = true;
 
@@ -700,12 +714,12 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
             try
             {
                 // Check if outbound or inbound
-                if (request.DocumentDirection == DocumentDirectionEnum.Outbound)
+                if (request.DocumentDirection == DocumentDirectionEnum.Outgoing)
                 {
                     var message = _messageHandler.BuildGetOutgoingInvoiceListRequest(
                             request.DocumentIssueDate,
                             request.DocumentIssueDate.AddDays(1).AddTicks(-1),
-                            DocumentStatusEnum.Nepoznat,
+                            DocumentStatusEnum.Undefined,
                             null
                     );
 
@@ -731,7 +745,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                     var rawResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                     response.ProviderRawResponse = rawResponse;
 
-                    var outgoingDocuments = _messageHandler.ProcessGetOutgoingInvoiceListResponse(rawResponse);
+                    var outgoingDocuments = _messageHandler.ProcessGetOutgoingInvoiceListResponse(rawResponse, null);
 
                     // Filter documents by DocumentId and issue year, sort by IssueDate descending
                     if (outgoingDocuments != null && outgoingDocuments.Any())
@@ -753,7 +767,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                     var message = _messageHandler.BuildGetIncomingInvoiceListRequest(
                             request.DocumentIssueDate,
                             request.DocumentIssueDate.AddDays(1).AddTicks(-1),
-                            DocumentStatusEnum.Nepoznat,
+                            DocumentStatusEnum.Undefined,
                             null
                     );
 
@@ -779,7 +793,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                     var rawResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                     response.ProviderRawResponse = rawResponse;
 
-                    var inputDocuments = _messageHandler.ProcessGetInboundInvoiceListResponse(rawResponse);
+                    var inputDocuments = _messageHandler.ProcessGetInboundInvoiceListResponse(rawResponse, null);
 
                     // Filter documents by DocumentId, issue year and SupplierId (no sorting)
                     if (inputDocuments != null && inputDocuments.Any())
@@ -823,6 +837,110 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                 IsAmsRegistered = true // Fina always registered
             };
             response.Success = true;
+
+            return response;
+        }
+
+        public override GetOutgoingDocumentFiskStatusResponse GetOutgoingDocumentFiskStatus(GetOutgoingDocumentFiskStatusRequest request)
+        {
+            var response = new GetOutgoingDocumentFiskStatusResponse();
+
+            try
+            {
+                var requestMessage = _messageHandler.BuildGetOutgoingDocumentFiscalizationStatusRequest(request.DocumentIdentifier);
+                var signedEnvelope = XmlHelper.SignXmlAndBuildEnvelope<GetB2BOutgoingInvoiceFiskStatusMsg>(requestMessage, ProviderSettings.Authentication.Certificate);
+
+                response.ProviderRawRequest = signedEnvelope;
+
+                _httpClient.ClearDefaultRequestHeaders();
+                _httpClient.SetAcceptHeader("text/xml");
+                _httpClient.AddDefaultHeader("SOAPAction", "\"http://fina.hr/eracun/b2b/GetB2BOutgoingInvoiceFiskStatus\"");
+
+                var content = new StringContent(signedEnvelope, Encoding.UTF8, "text/xml");
+
+                var httpResponse = _httpClient.Post(_wsBaseReceiveUrl, content).GetAwaiter().GetResult();
+
+                if (!httpResponse.IsSuccessStatusCode)
+                {
+                    var errorResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                    response.ProviderRawResponse = errorResponse;
+
+                    throw new FiscalizationException(new FiscalizationError("HttpRequestFailed", $"HTTP request failed with status code {httpResponse.StatusCode}. Response: {errorResponse}"));
+                }
+
+                var rawResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                response.ProviderRawResponse = rawResponse;
+                response.DocumentIdentifier = request.DocumentIdentifier;
+
+                response = _messageHandler.ProcessGetOutgoingDocumentFiscalizationStatus(response, rawResponse, requestMessage);
+
+                response.Success = true;
+            }
+            catch (FiscalizationException ex)
+            {
+                response.Success = false;
+                response.Errors = ex.Errors;
+                return response;
+            }
+            catch (Exception ex)
+            {
+                response.Success = false;
+                var e = new FiscalizationError("GetOutgoingDocumentStatusFailed", "GetOutgoingDocumentStatus zahtjev nije prošao. Ex: " + ex.ToString());
+                response.Errors.Add(e);
+                return response;
+            }
+
+            return response;
+        }
+
+        public override GetIncomingDocumentFiskStatusResponse GetIncomingDocumentFiskStatus(GetIncomingDocumentFiskStatusRequest request)
+        {
+            var response = new GetIncomingDocumentFiskStatusResponse();
+
+            try
+            {
+                var requestMessage = _messageHandler.BuildGetIncomingDocumentFiscalizationStatusRequest(request.DocumentIdentifier);
+                var signedEnvelope = XmlHelper.SignXmlAndBuildEnvelope<GetB2BIncomingInvoiceFiskStatusMsg>(requestMessage, ProviderSettings.Authentication.Certificate);
+
+                response.ProviderRawRequest = signedEnvelope;
+
+                _httpClient.ClearDefaultRequestHeaders();
+                _httpClient.SetAcceptHeader("text/xml");
+                _httpClient.AddDefaultHeader("SOAPAction", "\"http://fina.hr/eracun/b2b/GetB2BIncomingInvoiceFiskStatus\"");
+
+                var content = new StringContent(signedEnvelope, Encoding.UTF8, "text/xml");
+
+                var httpResponse = _httpClient.Post(_wsBaseReceiveUrl, content).GetAwaiter().GetResult();
+
+                if (!httpResponse.IsSuccessStatusCode)
+                {
+                    var errorResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                    response.ProviderRawResponse = errorResponse;
+
+                    throw new FiscalizationException(new FiscalizationError("HttpRequestFailed", $"HTTP request failed with status code {httpResponse.StatusCode}. Response: {errorResponse}"));
+                }
+
+                var rawResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                response.ProviderRawResponse = rawResponse;
+                response.DocumentIdentifier = request.DocumentIdentifier;
+
+                response = _messageHandler.ProcessGetIncomingDocumentFiscalizationStatus(response, rawResponse, requestMessage);
+
+                response.Success = true;
+            }
+            catch (FiscalizationException ex)
+            {
+                response.Success = false;
+                response.Errors = ex.Errors;
+                return response;
+            }
+            catch (Exception ex)
+            {
+                response.Success = false;
+                var e = new FiscalizationError("GetIncomingDocumentStatusFailed", "GetIncomingDocumentStatus zahtjev nije prošao. Ex: " + ex.ToString());
+                response.Errors.Add(e);
+                return response;
+            }
 
             return response;
         }

@@ -22,18 +22,24 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.MojERacun
         private readonly string _apiBaseUrl;
         private const string DEMO_URL = "https://demo.moj-eracun.hr";
         private const string PRODUCTION_URL = "https://www.moj-eracun.hr";
+        private const string CUSTOM_API_URL_SETTING_KEY = "MerEInvoice.CustomApiUrl";
 
         /// <summary>
         /// Kreira novu instancu MerEInvoiceProvider
         /// </summary>
         /// <param name="customHttpClient">Custom HTTP klijent s podrškom za TLS certifikate</param>
         /// <param name="settings">Postavke providera</param>
-        public MerEInvoiceProvider(FiscalizationHttpClient customHttpClient, FiscalizationProviderSettings settings) : base(FiscalizationProviderType.MojeRacun, settings)
+        public MerEInvoiceProvider(FiscalizationHttpClient customHttpClient, FiscalizationProviderSettings settings) : base(FiscalizationProviderType.MojERacun, settings)
         {
             _customHttpClient = customHttpClient ?? throw new ArgumentNullException(nameof(customHttpClient));
             _messageHandler = new MojERacunMessageHandler(ProviderSettings);
 
             _apiBaseUrl = settings.IsProduction ? PRODUCTION_URL : DEMO_URL;
+
+            if (settings.ProviderCustomConfiguration != null && settings.ProviderCustomConfiguration.ContainsKey(CUSTOM_API_URL_SETTING_KEY))
+            {
+                _apiBaseUrl = settings.ProviderCustomConfiguration[CUSTOM_API_URL_SETTING_KEY];
+            }
         }
 
         private MerEInvoiceProvider() : base()
@@ -894,6 +900,108 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.MojERacun
             {
                 response.Success = false;
                 var fiscalError = new FiscalizationError("CheckAmsStatusFailed", $"CheckAmsStatus zahtjev nije prošao. Ex: {ex.ToString()}");
+                response.Errors.Add(fiscalError);
+
+                return response;
+            }
+
+            return response;
+        }
+
+        public override GetOutgoingDocumentFiskStatusResponse GetOutgoingDocumentFiskStatus(GetOutgoingDocumentFiskStatusRequest request)
+        {
+            var response = new GetOutgoingDocumentFiskStatusResponse();
+
+            try
+            {
+                string providerRequest = _messageHandler.BuildGetOutcomingDocumentStatusRequest(request);
+                response.ProviderRawRequest = providerRequest;
+
+                var content = new StringContent(providerRequest, System.Text.Encoding.UTF8, "application/json");
+
+                var httpResponse = _customHttpClient
+                    .Post($"{_apiBaseUrl}/api/fiscalization/statusOutbox", content)
+                    .GetAwaiter()
+                    .GetResult();
+
+                string providerResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                response.ProviderRawResponse = providerResponse;
+
+                if (!httpResponse.IsSuccessStatusCode)
+                {
+                    throw new FiscalizationException(new[]
+                    {
+                        new FiscalizationError("HttpRequestFailed", $"HTTP request failed with status code {httpResponse.StatusCode}. Response: {providerResponse}")
+                    });
+                }
+
+                var messages = _messageHandler.ProcessGetOutcomingDocumentStatusResponse(providerResponse);
+
+                response = _messageHandler.FillGetOutgoingDocumentStatusResponse(response, messages, request);
+                response.Success = true;
+            }
+            catch (FiscalizationException ex)
+            {
+                response.Success = false;
+                response.Errors = ex.Errors;
+
+                return response;
+            }
+            catch (Exception ex)
+            {
+                response.Success = false;
+                var fiscalError = new FiscalizationError("GetOutgoingDocumentStatusFailed", $"GetOutgoingDocumentStatus zahtjev nije prošao. Ex: {ex.ToString()}");
+                response.Errors.Add(fiscalError);
+
+                return response;
+            }
+
+            return response;
+        }
+
+        public override GetIncomingDocumentFiskStatusResponse GetIncomingDocumentFiskStatus(GetIncomingDocumentFiskStatusRequest request)
+        {
+            var response = new GetIncomingDocumentFiskStatusResponse();
+
+            try
+            {
+                string providerRequest = _messageHandler.BuildGetIncomingDocumentStatusRequest(request);
+                response.ProviderRawRequest = providerRequest;
+
+                var content = new StringContent(providerRequest, System.Text.Encoding.UTF8, "application/json");
+
+                var httpResponse = _customHttpClient
+                    .Post($"{_apiBaseUrl}/api/fiscalization/statusInbox", content)
+                    .GetAwaiter()
+                    .GetResult();
+
+                string providerResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                response.ProviderRawResponse = providerResponse;
+
+                if (!httpResponse.IsSuccessStatusCode)
+                {
+                    throw new FiscalizationException(new[]
+                    {
+                        new FiscalizationError("HttpRequestFailed", $"HTTP request failed with status code {httpResponse.StatusCode}. Response: {providerResponse}")
+                    });
+                }
+
+                var messages = _messageHandler.ProcessGetIncomingDocumentStatusResponse(providerResponse);
+
+                response = _messageHandler.FillGetIncomingDocumentStatusResponse(response, messages, request);
+                response.Success = true;
+            }
+            catch (FiscalizationException ex)
+            {
+                response.Success = false;
+                response.Errors = ex.Errors;
+
+                return response;
+            }
+            catch (Exception ex)
+            {
+                response.Success = false;
+                var fiscalError = new FiscalizationError("GetIncomingDocumentStatusFailed", $"GetIncomingDocumentStatus zahtjev nije prošao. Ex: {ex.ToString()}");
                 response.Errors.Add(fiscalError);
 
                 return response;

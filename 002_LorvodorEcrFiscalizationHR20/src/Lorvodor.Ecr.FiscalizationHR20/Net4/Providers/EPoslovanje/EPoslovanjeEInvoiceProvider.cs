@@ -33,8 +33,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
 
         private const string CUSTOM_API_URL_SETTING_KEY = "EPoslovanje.CustomApiUrl";
 
-        private const string DEMO_URL = "https://test.eposlovanje.hr/";
-        private const string PRODUCTION_URL = "https://eracun.eposlovanje.hr/";
+        private const string DEMO_URL = "https://test.eposlovanje.hr";
+        private const string PRODUCTION_URL = "https://eracun.eposlovanje.hr";
 
         #endregion Consts
 
@@ -306,8 +306,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
                 response.Document = electronicDocument;
 
                 // Set additional convenience fields
-                response.DocumentIdentifier = electronicDocument.DocumentIdentifier;
-                response.DocumentStatus = DocumentStatusEnum.Nepoznat;
+                response.DocumentIdentifier = request.DocumentIdentifier;
+                response.DocumentStatus = DocumentStatusEnum.Undefined;
                 response.Success = true;
 
             }
@@ -369,8 +369,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
                 response.Document = electronicDocument;
 
                 // Set additional convenience fields
-                response.DocumentIdentifier = electronicDocument.DocumentIdentifier;
-                response.DocumentStatus = DocumentStatusEnum.Nepoznat;
+                response.DocumentIdentifier = request.DocumentIdentifier;
+                response.DocumentStatus = DocumentStatusEnum.Undefined;
 
                 response.Success = true;
             }
@@ -397,7 +397,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
 
             try
             {
-                if (request.UpdatedDocumentStatus != DocumentStatusEnum.Odbijen)
+                if (request.UpdatedDocumentStatus != DocumentStatusEnum.Rejected)
                 {
                     var error = new FiscalizationError("NotSupported",
                         $"ePoslovanje nema podržanu promjenu statusa u: {request.UpdatedDocumentStatus}");
@@ -488,7 +488,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
             catch (Exception exc)
             {
                 response.Success = false;
-                var error = new FiscalizationError("GetIncomingDocumentFailed", $"GetIncomingDocument zahtjev nije prošao. Ex: {exc.ToString()}");
+                var error = new FiscalizationError("MarkAsPaidFailed", $"MarkInvoiceAsPaid zahtjev nije prošao. Ex: {exc.ToString()}");
                 response.Errors.Add(error);
                 return response;
             }
@@ -503,7 +503,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
             {
                 //send a query with selected date minus 1 day and plus 1 day
                 var documentIssueDate = request.DocumentIssueDate;
-                if (request.DocumentDirection == DocumentDirectionEnum.Dolazni)
+                if (request.DocumentDirection == DocumentDirectionEnum.Incoming)
                 {
                     var queryInboxParameters = new QueryInboxRequest
                     {
@@ -528,7 +528,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
 
                             if (matchingInboxDocuments.Any() == true)
                             {
-                                response.ElectronicIds = matchingInboxDocuments.OrderBy(d => d.DateInserted).Select(d => d.SupplierDocumentId).ToList();
+                                response.ElectronicIds = matchingInboxDocuments.OrderBy(d => d.DateInserted).Select(d => d.DocumentId).ToList();
                             }
                         }
                         else
@@ -561,7 +561,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
 
                                 if (matchingRetryDocuments.Any() == true)
                                 {
-                                    response.ElectronicIds = matchingRetryDocuments.OrderBy(d => d.DateInserted).Select(d => d.SupplierDocumentId).ToList();
+                                    response.ElectronicIds = matchingRetryDocuments.OrderBy(d => d.DateInserted).Select(d => d.DocumentId).ToList();
                                 }
                             }
                             else

@@ -463,11 +463,11 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.LorvodorERacun
                         var document = getIncomingDocumentResponse.Document;
                         if (document.DocumentType == DocumentTypeEnum.Invoice)
                         {
-                            var issueDate = document.Invoice.IssueDate.Value;
+                            request.DocumentIssueDate = document.Invoice.IssueDate.Value;
                         }
                         else if (document.DocumentType == DocumentTypeEnum.CreditNote)
                         {
-                            var issueDate = document.CreditNote.IssueDate.Value;
+                            request.DocumentIssueDate = document.CreditNote.IssueDate.Value;
                         }
                         else
                         {
@@ -685,22 +685,22 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.LorvodorERacun
                     foreach (var item in usageResponse.Items)
                     {
                         var metric = new ApiUsageMetric{
-                            MetricValueType = ApiUsageMetricValueType.Int,
+                            MetricValueType = ApiUsageMetricValueType.Number,
                             MetricValue= item.MetricUsage,
                             ProviderMetricName = item.MetricName,
                         };
 
                         if(item.MetricName == "documents/total")
                         {
-                            metric.MetricType = ApiUsageMetricType.Total;
+                            metric.MetricType = ApiUsageMetricType.TotalDocuments;
                         }
                         else if(item.MetricName == "documents/out")
                         {
-                            metric.MetricType = ApiUsageMetricType.Outbound;
+                            metric.MetricType = ApiUsageMetricType.SentDocuments;
                         }
                         else if (item.MetricName == "documents/in")
                         {
-                            metric.MetricType = ApiUsageMetricType.Inbound;
+                            metric.MetricType = ApiUsageMetricType.ReceivedDocuments;
                         }
                         else
                         {
