@@ -1084,9 +1084,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                 if (paymentNoticeSuccess != null)
                 {
                     response.PaymentReport.Status = Enums.FiscalizationStatusEnum.Successful;
-                    response.Fiscalization.FiscalizationDate = paymentNoticeSuccess.DateOfFiscalization;
-                    response.Fiscalization.ErrorCode = paymentNoticeSuccess.ErrorCode;
-                    response.Fiscalization.ErrorDescription = paymentNoticeSuccess.ErrorCodeDescription;
+                    response.PaymentReport.FiscalizationDate = paymentNoticeSuccess.DateOfFiscalization;
+                    response.PaymentReport.ErrorCode = paymentNoticeSuccess.ErrorCode;
+                    response.PaymentReport.ErrorDescription = paymentNoticeSuccess.ErrorCodeDescription;
                 }
                 else if (paymentNotifMessages != null && paymentNotifMessages.Any())
                 {
@@ -1103,9 +1103,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                     {
                         response.PaymentReport.Status = Enums.FiscalizationStatusEnum.None;
                     }
-                    response.Fiscalization.FiscalizationDate = paymentNoticeMsg.DateOfFiscalization;
-                    response.Fiscalization.ErrorCode = paymentNoticeMsg.ErrorCode;
-                    response.Fiscalization.ErrorDescription = paymentNoticeMsg.ErrorCodeDescription;
+                    response.PaymentReport.FiscalizationDate = paymentNoticeMsg.DateOfFiscalization;
+                    response.PaymentReport.ErrorCode = paymentNoticeMsg.ErrorCode;
+                    response.PaymentReport.ErrorDescription = paymentNoticeMsg.ErrorCodeDescription;
                 }
 
                 var deliveryMessages = merIncomingResponse.Messages.Where(m => m.MessageType == (int)Messaging.Enums.ElectronicInvoiceMessageTypeEnum.DeliveryConfirmation);
