@@ -503,15 +503,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
         private string GetSignApiUrl()
         {
-            if (ProviderSettings.ProviderCustomConfiguration != null &&
-                ProviderSettings.ProviderCustomConfiguration.ContainsKey("Fina.SignService.Url"))
-            {
-                var url = ProviderSettings.ProviderCustomConfiguration["Fina.SignService.Url"];
-                if (!string.IsNullOrEmpty(url))
-                    return url;
-            }
-
-            return ProviderSettings.IsProduction ? SIGN_API_PRODUCTION_URL : SIGN_API_DEMO_URL;
+            return GetServiceUrl("Fina.SignService.Url", ProviderSettings.IsProduction ? SIGN_API_PRODUCTION_URL : SIGN_API_DEMO_URL);
         }
 
         private string GetServiceUrl(string key, string defaultUrl)

@@ -554,19 +554,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
 
         private string GetSignApiUrl()
         {
-            if (ProviderSettings.ProviderCustomConfiguration != null &&
-                ProviderSettings.ProviderCustomConfiguration.ContainsKey("Fina.SignService.Url"))
-            {
-                var customUrl = ProviderSettings.ProviderCustomConfiguration["Fina.SignService.Url"];
-                if (!string.IsNullOrEmpty(customUrl))
-                {
-                    return customUrl;
-                }
-            }
-
-            return ProviderSettings.IsProduction
+            return GetServiceUrl("Fina.SignService.Url", ProviderSettings.IsProduction
                 ? SIGN_API_PRODUCTION_URL
-                : SIGN_API_DEMO_URL;
+                : SIGN_API_DEMO_URL);
         }
 
         private string GetServiceUrl(string key, string defaultUrl)
