@@ -106,7 +106,7 @@ public static class LorvodorERacunEndpoints
             var d = store.Get(b.DocumentId, caller.Oib);
             var outgoing = d.SupplierOib == caller.Oib;
             var fiscalization = d.Latest(outgoing ? RecordKind.OutgoingFiscalization : RecordKind.IncomingFiscalization);
-            var report = d.Latest(RecordKind.PaymentReport, RecordKind.NotDeliveredReport, RecordKind.RejectionReport);
+            var report = outgoing ? d.Latest(RecordKind.PaymentReport, RecordKind.NotDeliveredReport, RecordKind.RejectionReport) : d.Latest(RecordKind.RejectionReport);
             return Results.Json(new
             {
                 documentId = d.Id,

@@ -118,9 +118,13 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Tests
             Assert.Equal(125.00m, sent.PayableAmount);
             Assert.Equal(DocumentTypeEnum.Invoice, sent.DocumentType);
             Assert.Equal(DocumentStatusEnum.Received, sent.DocumentStatus);
+            Assert.Equal("Kupac j.d.o.o.", sent.BuyerRegistrationName);
+            Assert.StartsWith("2025-05-15T12:30:00", sent.DocumentIssueDate);
             var received = inbox.Documents.Single(d => d.DocumentId == documentId);
             Assert.Equal("9934:" + Supplier, received.SupplierId);
             Assert.Equal("7-P1-1", received.SupplierDocumentId);
+            Assert.Equal("Dobavljač d.o.o.", received.SupplierRegistrationName);
+            Assert.StartsWith("2025-05-15T12:30:00", received.DocumentIssueDate);
         }
 
         [Fact]
@@ -137,7 +141,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Tests
 
             Assert.True(outgoing.Success, Errors(outgoing.Errors));
             Assert.True(incoming.Success, Errors(incoming.Errors));
-            foreach (var xml in new[] { outgoing.DocumentXml, incoming.DocumentXml, incoming.OriginalDocumentXml })
+            foreach (var xml in new[] { outgoing.DocumentXml, outgoing.OriginalDocumentXml, incoming.DocumentXml, incoming.OriginalDocumentXml })
             {
                 var root = XDocument.Parse(xml).Root;
                 Assert.Equal("7-P1-1", root.Element(Cbc + "ID").Value);

@@ -89,6 +89,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Tests
             var outgoing = _com.GetOutgoingDocument(outgoingRequest);
 
             Assert.True(incoming.Success && outgoing.Success);
+            Assert.Equal((sent.DocumentIdentifier, sent.DocumentIdentifier), (incoming.DocumentIdentifier, outgoing.DocumentIdentifier));
             Assert.Equal(sent.ProviderRawRequest, incoming.OriginalDocumentXml);
             Assert.Equal(sent.ProviderRawRequest, outgoing.OriginalDocumentXml);
             Assert.Contains($"<cbc:ID>{number}</cbc:ID>", incoming.DocumentXml);

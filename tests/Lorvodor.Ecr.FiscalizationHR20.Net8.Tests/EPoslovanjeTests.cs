@@ -123,6 +123,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
             var sentXml = new ElectronicDocument(InvoiceXml).SerializeToXmlString();
             Assert.Equal(sentXml, incoming.Document.SerializeToXmlString());
             Assert.Equal(sentXml, outgoing.Document.SerializeToXmlString());
+            Assert.Equal(incoming.OriginalXmlDocument, outgoing.OriginalXmlDocument);
             Assert.Equal(DocumentStatusEnum.ReceivingConfirmed, InboxItem(id).DocumentStatus); // fetched by the buyer
             Assert.False(unknown.Success);
             Assert.Equal("HttpRequestFailed", unknown.Errors.Single().Code);
@@ -202,6 +203,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
             var incoming = _service.GetIncomingDocumentFiskStatus(new GetIncomingDocumentFiskStatusRequest { ProviderSettings = Settings(Buyer), DocumentIdentifier = id });
 
             Assert.True(outgoing.Success, Errors(outgoing));
+            Assert.Equal(id, outgoing.DocumentIdentifier);
             Assert.Equal(FiscalizationStatusEnum.Successful, outgoing.Fiscalization.Status);
             Assert.NotNull(outgoing.Fiscalization.FiscalizationDate);
             Assert.Equal(FiscalizationStatusEnum.None, outgoing.PaymentReport.Status);

@@ -131,6 +131,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
             var fisk = _service.GetOutgoingDocumentFiskStatus(new GetOutgoingDocumentFiskStatusRequest { ProviderSettings = Settings(Seller), DocumentIdentifier = sent.DocumentIdentifier });
             Assert.Equal((sent.DocumentIdentifier, FiscalizationStatusEnum.Successful, FiscalizationStatusEnum.Successful),
                 (fisk.DocumentIdentifier, fisk.Fiscalization.Status, fisk.PaymentReport.Status));
+            var incoming = _service.GetIncomingDocumentFiskStatus(new GetIncomingDocumentFiskStatusRequest { ProviderSettings = Settings(Buyer), DocumentIdentifier = sent.DocumentIdentifier });
+            Assert.Equal(FiscalizationStatusEnum.None, incoming.RejectionReport.Status); // paid, never rejected
         }
 
         [Fact]

@@ -150,6 +150,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
             Assert.Equal("1-P1-1", new ElectronicDocument(incoming.OriginalXmlDocument).Invoice.ID.Value);
             Assert.True(outgoing.Success);
             Assert.Equal((id, "1-P1-1"), (outgoing.DocumentIdentifier, outgoing.Document.Invoice.ID.Value));
+            Assert.Equal("1-P1-1", new ElectronicDocument(outgoing.OriginalXmlDocument).Invoice.ID.Value);
         }
 
         [Fact]

@@ -47,6 +47,12 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Tests
             Assert.Equal("HR12345678901", invoice.AccountingSupplierParty.Party.PartyTaxScheme.Single(s => s.TaxScheme.ID.Value == "VAT").CompanyID.Value);
             Assert.Equal("Kupac j.d.o.o.", invoice.AccountingCustomerParty.Party.PartyLegalEntity[0].RegistrationName.Value);
             Assert.Equal("Kupac j.d.o.o.", invoice.AccountingCustomerParty.Party.PartyName[0].Name.Value);
+
+            // A date and a time with an offset read as written, whatever the machine's time zone
+            var withOffset = new ElectronicDocument(ReadTestData("Invoice.xml")
+                .Replace(">2025-05-15<", ">2026-12-01+14:00<").Replace(">12:30:00<", ">00:30:00+14:00<")).Invoice;
+            Assert.Equal(new DateTime(2026, 12, 1), withOffset.IssueDate.Value);
+            Assert.Equal(new TimeSpan(0, 30, 0), withOffset.IssueTime.Value.TimeOfDay);
         }
 
         [Fact]

@@ -218,7 +218,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                 var rawResponse = docBytes.ToOriginalXmlDocumentString();
                 response.ProviderRawResponse = rawResponse;
 
-                response.DocumentIdentifier = document.DocumentIdentifier;
+                response.DocumentIdentifier = request.DocumentIdentifier;
                 response.DocumentStatus = DocumentStatusEnum.Undefined;
                 response.Document = document;
                 response.OriginalXmlDocument = rawResponse;
@@ -319,7 +319,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                 var rawResponse = docBytes.ToOriginalXmlDocumentString();
                 response.ProviderRawResponse = rawResponse;
 
-                response.DocumentIdentifier = document.DocumentIdentifier;
+                response.DocumentIdentifier = request.DocumentIdentifier;
                 response.DocumentStatus = DocumentStatusEnum.Undefined;
                 response.Document = document;
                 response.OriginalXmlDocument = rawResponse;

@@ -586,7 +586,7 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
                 var invoiceXml = _messageHandler.ProcessGetDocumentResponse(responseXml);
                 var document = new ElectronicDocument(invoiceXml,false);
                 
-                response.OriginalXmlDocument = responseXml;
+                response.OriginalXmlDocument = invoiceXml;
                 response.Document = document;
                 response.DocumentIdentifier = request.DocumentIdentifier;
                 response.DocumentStatus = DocumentStatusEnum.Undefined;

@@ -245,6 +245,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Test
                     response.DocumentIdentifier = documentData.DocumentId;
                     response.DocumentStatus = documentData.DocumentStatus;
                     response.Document = documentData.Document;
+                    response.OriginalXmlDocument = documentData.Document?.SerializeToXmlString();
                 }
 
                 response.Success = true;

@@ -509,6 +509,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.EPoslovanje
                     throw new Exception("Servis nije vration odgovor.");
                 }
 
+                response.DocumentIdentifier = document.Id;
+
                 var eReportingRequests = document.EReportingRequests;
                 if (eReportingRequests == null || !eReportingRequests.Any())
                 {

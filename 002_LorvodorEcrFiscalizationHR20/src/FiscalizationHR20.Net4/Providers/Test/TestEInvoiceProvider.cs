@@ -183,6 +183,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
                 response.DocumentIdentifier = documentData.DocumentId;
                 response.DocumentStatus = documentData.DocumentStatus;
                 response.Document = documentData.Document;
+                response.OriginalXmlDocument = documentData.Document?.SerializeToXmlString();
             }
 
             response.Success = true;
@@ -391,12 +392,16 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
                 DocumentId = Guid.NewGuid().ToString(),
                 SupplierInvoiceId = request.SupplierInvoiceId,
                 SupplierId = supplierTaxNumber,
+                SupplierName = GetSupplierName(request.Document),
                 BuyerId = request.BuyerId, // Već kompletna OIB:ID formatiran
+                BuyerName = GetBuyerName(request.Document),
                 Document = request.Document,
                 DocumentStatus = DocumentStatusEnum.Received,
                 PayableAmount = payableAmount,
                 PartialAmount = 0,
-                Timestamp = DateTime.Now
+                Timestamp = DateTime.Now,
+                DocumentDate = GetDocumentDate(request.Document),
+                DocumentIssued = GetDocumentDateTimeIssued(request.Document)
             };
 
             lock (_lockObject)

@@ -260,7 +260,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Contracts.Ubl
         [XmlText] public string RawValue { get; set; }
         [XmlIgnore] public DateTime Value
         {
-            get => DateTime.ParseExact(RawValue.Trim(), "yyyy-MM-ddK", CultureInfo.InvariantCulture);
+            get => DateTimeOffset.ParseExact(RawValue.Trim(), "yyyy-MM-ddK", CultureInfo.InvariantCulture).DateTime;
             set => RawValue = value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
     }
@@ -271,7 +271,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Contracts.Ubl
         [XmlText] public string RawValue { get; set; }
         [XmlIgnore] public DateTime Value
         {
-            get => DateTime.ParseExact(RawValue.Trim(), "HH:mm:ss.FFFFFFFK", CultureInfo.InvariantCulture, DateTimeStyles.NoCurrentDateDefault);
+            get => new DateTime(DateTimeOffset.ParseExact(RawValue.Trim(), "HH:mm:ss.FFFFFFFK", CultureInfo.InvariantCulture).TimeOfDay.Ticks);
             set => RawValue = value.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
         }
     }

@@ -14,17 +14,5 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun.Messaging
     public class MerSendDocumentResponse
     {
         public int ElectronicId { get; set; }
-        public string DocumentNr { get; set; }
-        public string DocumentTypeId { get; set; }
-        public string DocumentTypeName { get; set; }
-        public string StatusId { get; set; }
-        public string StatusName { get; set; }
-        public string RecipientBusinessNumber { get; set; }
-        public string RecipientBusinessUnit { get; set; }
-        public string RecipientBusinessName { get; set; }
-        public string Created { get; set; }
-        public string Sent { get; set; }
-        public string Modified { get; set; }
-        public string Delivered { get; set; }
     }
 }
