@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Lorvodor.Ecr.FiscalizationHR20.Enums;
+using Lorvodor.Ecr.FiscalizationHR20.Models.Documents;
 using Lorvodor.Ecr.FiscalizationHR20.Net4.Com;
 using Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Messaging;
 
@@ -8,7 +9,7 @@ namespace ComHostExample
 {
     /// <summary>
     /// Plays the COM host's part: fills the flat COM request objects and calls ComFiscalizationHR20Service with the Test provider.
-    /// Usage: mono ComHostExample.exe [ubl-invoice.xml]
+    /// Usage: mono ComHostExample.exe [invoice-or-credit-note.xml]
     /// </summary>
     internal static class Program
     {
@@ -23,7 +24,12 @@ namespace ComHostExample
             var validated = service.ValidateProviderConfiguration(validate);
             Console.WriteLine("ValidateProviderConfiguration: Success=" + validated.Success + Errors(validated.Errors));
 
-            var send = new SendOutgoingDocumentRequest { BuyerId = "9934:98765432109", SupplierInvoiceId = "7-P1-1", DocumentXml = File.ReadAllText(xmlPath) };
+            // The document number and the buyer's endpoint come from the UBL that is sent, an invoice or a credit note
+            var xml = File.ReadAllText(xmlPath);
+            var ubl = new ElectronicDocument(xml);
+            var number = ubl.Invoice != null ? ubl.Invoice.ID : ubl.CreditNote.ID;
+            var buyer = (ubl.Invoice != null ? ubl.Invoice.AccountingCustomerParty : ubl.CreditNote.AccountingCustomerParty).Party.EndpointID;
+            var send = new SendOutgoingDocumentRequest { BuyerId = buyer.schemeID + ":" + buyer.Value, SupplierInvoiceId = number.Value, DocumentXml = xml };
             Fill(send);
             var sent = service.SendOutgoingDocument(send);
             Console.WriteLine("SendOutgoingDocument: Success=" + sent.Success + ", DocumentIdentifier=" + sent.DocumentIdentifier + Errors(sent.Errors));

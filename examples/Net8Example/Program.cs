@@ -1,8 +1,5 @@
-// Sends a UBL invoice through Fiscalization20HRService and lists the outbox.
-// Usage: dotnet run --project examples/Net8Example -- <invoice.xml> [provider]
-// provider: Test (default, offline, no server needed), MojERacun, LorvodorERacun, EPoslovanje, Fina.
-// Real providers read their credentials from FISK_USERNAME, FISK_PASSWORD, FISK_API_TOKEN and FISK_SOFTWARE_ID
-// (Fina also needs settings.Authentication.Certificate).
+// Sends a UBL invoice through Fiscalization20HRService with the offline Test provider (no server needed) and lists the outbox.
+// Usage: dotnet run --project examples/Net8Example -- <invoice.xml>
 using Lorvodor.Ecr.FiscalizationHR20.Enums;
 using Lorvodor.Ecr.FiscalizationHR20.Messaging;
 using Lorvodor.Ecr.FiscalizationHR20.Models;
@@ -11,7 +8,7 @@ using Lorvodor.Ecr.FiscalizationHR20.Net8;
 
 if (args.Length < 1)
 {
-    Console.Error.WriteLine("Usage: Net8Example <invoice.xml> [Test|MojERacun|LorvodorERacun|EPoslovanje|Fina]");
+    Console.Error.WriteLine("Usage: Net8Example <invoice.xml>");
     return 1;
 }
 
@@ -21,20 +18,17 @@ var buyer = document.Invoice.AccountingCustomerParty.Party.EndpointID;
 
 var service = new Fiscalization20HRService(new HttpClient(), timeoutSeconds: 30);
 
-var providerType = args.Length > 1 ? Enum.Parse<FiscalizationProviderType>(args[1]) : FiscalizationProviderType.Test;
-var providerInfo = service.GetSupportedProviders().First(p => p.ProviderType == providerType);
+var providerInfo = service.GetSupportedProviders().First(p => p.ProviderType == FiscalizationProviderType.Test);
 
 var settings = new FiscalizationProviderSettings
 {
-    ProviderType = providerType,
+    ProviderType = FiscalizationProviderType.Test,
     ProviderAuthenticationType = providerInfo.AuthenticationTypes[0].Id,
-    IsProduction = false,
-    SoftwareId = Environment.GetEnvironmentVariable("FISK_SOFTWARE_ID")
+    IsProduction = false
 };
 settings.Organization.TaxNumber = supplier.Value; // the sender of the invoice
-settings.Authentication.Username = Environment.GetEnvironmentVariable("FISK_USERNAME") ?? "test";
-settings.Authentication.Password = Environment.GetEnvironmentVariable("FISK_PASSWORD") ?? "test";
-settings.Authentication.ApiToken = Environment.GetEnvironmentVariable("FISK_API_TOKEN");
+settings.Authentication.Username = "test";
+settings.Authentication.Password = "test";
 
 var validation = service.ValidateProviderConfiguration(new ValidateProviderConfigurationRequest { ProviderSettings = settings });
 if (!Print($"ValidateProviderConfiguration ({providerInfo.Name})", validation))

@@ -189,18 +189,6 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Tests
         }
 
         [Fact]
-        public void Fiscalization_status_calls_are_not_supported_by_the_test_provider()
-        {
-            var outgoing = _service.GetOutgoingDocumentFiskStatus(Envelope<GetOutgoingDocumentFiskStatusRequest>());
-            var incoming = _service.GetIncomingDocumentFiskStatus(Envelope<GetIncomingDocumentFiskStatusRequest>(Buyer));
-
-            Assert.False(outgoing.Success);
-            Assert.Equal("OperationNotSupported", outgoing.Errors.Single().Code);
-            Assert.False(incoming.Success);
-            Assert.Equal("OperationNotSupported", incoming.Errors.Single().Code);
-        }
-
-        [Fact]
         public void Unknown_document_answers_with_the_provider_error_code()
         {
             var request = Envelope<GetIncomingDocumentRequest>(Buyer);

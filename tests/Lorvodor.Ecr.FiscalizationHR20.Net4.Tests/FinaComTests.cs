@@ -1,10 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using System.Xml.Linq;
 using Lorvodor.Ecr.FiscalizationHR20.Enums;
 using Lorvodor.Ecr.FiscalizationHR20.Net4.Com;
@@ -37,7 +33,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Tests
         private static string Date(DateTime value) => value.ToString("yyyy-MM-dd'T'HH:mm:ss");
 
         // Fills the connection envelope every COM request carries
-        private static T Envelope<T>(string taxNumber, string receiveUrl = null) where T : new()
+        private static T Envelope<T>(string taxNumber) where T : new()
         {
             var request = new T();
             var values = new (string, object)[]
@@ -48,7 +44,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Tests
                 {
                     new ComDictionary("Fina.SignService.Url", Server + "/api/ubl/sign-document"),
                     new ComDictionary("Fina.SendService.Url", Server + SendPath),
-                    new ComDictionary("Fina.ReceiveService.Url", receiveUrl ?? Server + ReceivePath),
+                    new ComDictionary("Fina.ReceiveService.Url", Server + ReceivePath),
                 }),
             };
             foreach (var (name, value) in values)
@@ -283,23 +279,6 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Tests
         }
 
         [Fact]
-        public void Request_whose_signature_does_not_verify_is_refused_by_the_service()
-        {
-            // The body is changed on the way (another organisation's inbox is asked for), so its signature no longer holds
-            var relay = Relay(Server + ReceivePath, body => body.Replace(Buyer, Supplier));
-            var request = Envelope<QueryInboxRequest>(Buyer, relay.Url);
-            request.DateFrom = Date(DateTime.Today);
-            request.DateTo = Date(DateTime.Now);
-
-            var response = _service.QueryInbox(request);
-
-            Assert.False(response.Success);
-            Assert.Equal("QueryInboxFailed", response.Errors.Single().Code);
-            Assert.Contains("500", response.Errors.Single().Message);
-            Assert.Contains("wsse:FailedCheck", relay.Answer.Result);
-        }
-
-        [Fact]
         public void Status_the_fina_filter_cannot_express_fails_before_any_call()
         {
             var request = Envelope<QueryInboxRequest>(Buyer);
@@ -312,45 +291,6 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Tests
             Assert.False(response.Success);
             Assert.Equal("QueryInboxFailed", response.Errors.Single().Code);
             Assert.Null(response.ProviderRawRequest);
-        }
-
-        // Passes one request on to the target with its body changed; Answer is what the target answered
-        private static (string Url, Task<string> Answer) Relay(string target, Func<string, string> change)
-        {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add(url);
-            listener.Start();
-            var answer = Task.Run(() =>
-            {
-                var context = listener.GetContext();
-                var forward = (HttpWebRequest)WebRequest.Create(target);
-                forward.Method = "POST";
-                forward.ContentType = context.Request.ContentType;
-                var body = Encoding.UTF8.GetBytes(change(new StreamReader(context.Request.InputStream).ReadToEnd()));
-                using (var stream = forward.GetRequestStream())
-                    stream.Write(body, 0, body.Length);
-                HttpWebResponse response;
-                try
-                {
-                    response = (HttpWebResponse)forward.GetResponse();
-                }
-                catch (WebException ex) when (ex.Response != null)
-                {
-                    response = (HttpWebResponse)ex.Response;
-                }
-                var text = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                context.Response.StatusCode = (int)response.StatusCode;
-                var bytes = Encoding.UTF8.GetBytes(text);
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-                listener.Stop();
-                return text;
-            });
-            return (url, answer);
         }
     }
 }

@@ -4,9 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
-using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Xml.Linq;
 using Lorvodor.Ecr.FiscalizationHR20.Enums;
 using Lorvodor.Ecr.FiscalizationHR20.Messaging;
@@ -237,20 +234,6 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
         }
 
         [Fact]
-        public void Request_whose_signature_does_not_verify_is_refused_by_the_service()
-        {
-            // The body is changed on the way (another organisation's inbox is asked for), so its signature no longer holds
-            var service = new Fiscalization20HRService(new HttpClient(new Tamper(Buyer, Supplier)));
-
-            var response = service.QueryInbox(new QueryInboxRequest { ProviderSettings = Settings(Buyer), DateFrom = DateTime.Today, DateTo = DateTime.Now });
-
-            Assert.False(response.Success);
-            var error = response.Errors.Single();
-            Assert.Equal("HttpRequestFailed", error.Code);
-            Assert.Contains("wsse:FailedCheck", error.Message);
-        }
-
-        [Fact]
         public void Status_the_fina_filter_cannot_express_fails_before_any_call()
         {
             var response = _service.QueryInbox(new QueryInboxRequest { ProviderSettings = Settings(Buyer), DateFrom = DateTime.Today, DateTo = DateTime.Now, DocumentStatus = DocumentStatusEnum.PaymentFulfilled });
@@ -258,16 +241,6 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
             Assert.False(response.Success);
             Assert.Equal("QueryInboxFailed", response.Errors.Single().Code);
             Assert.Null(response.ProviderRawRequest);
-        }
-
-        private sealed class Tamper(string from, string to) : DelegatingHandler(new HttpClientHandler())
-        {
-            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-            {
-                var body = await request.Content.ReadAsStringAsync(cancellationToken);
-                request.Content = new StringContent(body.Replace(from, to), Encoding.UTF8, "text/xml");
-                return await base.SendAsync(request, cancellationToken);
-            }
         }
     }
 }

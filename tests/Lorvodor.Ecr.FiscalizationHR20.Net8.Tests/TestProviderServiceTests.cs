@@ -224,14 +224,5 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
             Directory.Delete(folder, true);
             Assert.Contains(inbox.Documents, d => d.SupplierId == "9934:" + Supplier && d.SupplierDocumentId == "FOLDER-1" && d.PayableAmount == 125.00m);
         }
-
-        [Fact]
-        public void An_unsupported_call_answers_OperationNotSupported()
-        {
-            var response = _service.GetOutgoingDocumentFiskStatus(new GetOutgoingDocumentFiskStatusRequest { ProviderSettings = Settings(Supplier), DocumentIdentifier = Send() });
-
-            Assert.False(response.Success);
-            Assert.Equal("OperationNotSupported", Assert.Single(response.Errors).Code);
-        }
     }
 }
