@@ -277,20 +277,5 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Tests
             Assert.Null(ams.ProviderRawRequest);
             Assert.Equal(new[] { "OperationNotSupported", "OperationNotSupported" }, new[] { notify.Errors.Single().Code, visualization.Errors.Single().Code });
         }
-
-        [Fact]
-        public void Status_the_fina_filter_cannot_express_fails_before_any_call()
-        {
-            var request = Envelope<QueryInboxRequest>(Buyer);
-            request.DateFrom = Date(DateTime.Today);
-            request.DateTo = Date(DateTime.Now);
-            request.DocumentStatus = DocumentStatusEnum.PaymentFulfilled;
-
-            var response = _service.QueryInbox(request);
-
-            Assert.False(response.Success);
-            Assert.Equal("QueryInboxFailed", response.Errors.Single().Code);
-            Assert.Null(response.ProviderRawRequest);
-        }
     }
 }

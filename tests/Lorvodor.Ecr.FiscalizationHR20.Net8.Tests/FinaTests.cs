@@ -165,6 +165,10 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
                 ProviderSettings = Settings(Supplier), DocumentIdentifier = id, PaidAmount = (decimal)amount, PaymentDate = DateTime.Today, PaymentMethod = "30"
             });
             var status = _service.GetOutgoingDocumentFiskStatus(new GetOutgoingDocumentFiskStatusRequest { ProviderSettings = Settings(Supplier), DocumentIdentifier = id });
+            var fulfilled = _service.QueryOutbox(new QueryOutboxRequest
+            {
+                ProviderSettings = Settings(Supplier), DateFrom = DateTime.Now.AddMinutes(-5), DateTo = DateTime.Now.AddMinutes(5), DocumentStatus = DocumentStatusEnum.PaymentFulfilled
+            });
 
             Assert.Equal(expectedCode, response.Errors.SingleOrDefault()?.Code);
             var expected = expectedCode == null ? DocumentStatusEnum.PaymentFulfilled : DocumentStatusEnum.Received;
@@ -172,6 +176,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
             Assert.True(status.Success, Errors(status));
             Assert.Equal((id, FiscalizationStatusEnum.Successful), (status.DocumentIdentifier, status.Fiscalization.Status));
             Assert.Equal(expectedCode == null ? FiscalizationStatusEnum.Successful : FiscalizationStatusEnum.None, status.PaymentReport.Status);
+            Assert.True(fulfilled.Success, Errors(fulfilled));
+            Assert.Equal(expectedCode == null, fulfilled.Documents.Any(d => d.DocumentId == id));
         }
 
         [Fact]
@@ -231,16 +237,6 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
             Assert.True(ams.Success && ams.IsAmsRegistered);
             Assert.Null(ams.ProviderRawRequest);
             Assert.Equal(new[] { "OperationNotSupported", "OperationNotSupported" }, new[] { notify.Errors.Single().Code, visualization.Errors.Single().Code });
-        }
-
-        [Fact]
-        public void Status_the_fina_filter_cannot_express_fails_before_any_call()
-        {
-            var response = _service.QueryInbox(new QueryInboxRequest { ProviderSettings = Settings(Buyer), DateFrom = DateTime.Today, DateTo = DateTime.Now, DocumentStatus = DocumentStatusEnum.PaymentFulfilled });
-
-            Assert.False(response.Success);
-            Assert.Equal("QueryInboxFailed", response.Errors.Single().Code);
-            Assert.Null(response.ProviderRawRequest);
         }
     }
 }

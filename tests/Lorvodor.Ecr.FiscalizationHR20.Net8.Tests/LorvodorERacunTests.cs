@@ -107,7 +107,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
             Assert.True(rejected.Success, string.Join("; ", rejected.Errors.Select(e => e.Message)));
             Assert.Contains("\"issueDate\":\"2025-05-15T", rejected.ProviderRawRequest);
             Assert.Equal(DocumentStatusEnum.Rejected, InboxItem(sent.DocumentIdentifier).DocumentStatus);
-            Assert.Contains("FISCALIZATION_REJECTION_REPORT:OK", OutboxItem(sent.DocumentIdentifier).ProviderStatusName);
+            var outbox = OutboxItem(sent.DocumentIdentifier);
+            Assert.Contains("FISCALIZATION_REJECTION_REPORT:OK", outbox.ProviderStatusName);
+            Assert.Equal((DocumentStatusEnum.Rejected, ElectronicDocumentStatusEnum.Rejected), (outbox.DocumentStatus, outbox.ElectronicDocumentStatus));
             var fisk = _service.GetIncomingDocumentFiskStatus(new GetIncomingDocumentFiskStatusRequest { ProviderSettings = Settings(Buyer), DocumentIdentifier = sent.DocumentIdentifier });
             Assert.Equal((sent.DocumentIdentifier, FiscalizationStatusEnum.Successful, FiscalizationStatusEnum.Successful),
                 (fisk.DocumentIdentifier, fisk.Fiscalization.Status, fisk.RejectionReport.Status));

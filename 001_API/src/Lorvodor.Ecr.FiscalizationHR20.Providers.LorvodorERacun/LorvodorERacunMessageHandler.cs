@@ -270,6 +270,11 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.LorvodorERacun
                 electronicDocumentStatus = ElectronicDocumentStatusEnum.Rejected;
                 documentStatus = DocumentStatusEnum.Rejected;
             }
+            else if (externalStatus == "FISCALIZATION_REJECTION_REPORT:OK") // fiskaliziran izvještaj o odbijanju
+            {
+                electronicDocumentStatus = ElectronicDocumentStatusEnum.Rejected;
+                documentStatus = DocumentStatusEnum.Rejected;
+            }
             else if (externalStatus == "FISCALIZATION_REJECTION_REPORT:ERROR") // fiskaliziran izvještaj o odbijanju odbijen
             {
                 electronicDocumentStatus = ElectronicDocumentStatusEnum.Received;

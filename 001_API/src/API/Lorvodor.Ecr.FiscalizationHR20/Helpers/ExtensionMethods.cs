@@ -20,7 +20,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Helpers
             if (dateTime == DateTime.MinValue)
                 return null;
 
-            return new DateTimeOffset(DateTime.SpecifyKind(dateTime, DateTimeKind.Local)).ToString("yyyy-MM-ddTHH:mm:ss.fffK");
+            return new DateTimeOffset(dateTime).ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffK");
         }
 
         /// <summary>

@@ -1049,7 +1049,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                     response.Fiscalization.ErrorCode = fiskSuccess.ErrorCode;
                     response.Fiscalization.ErrorDescription = fiskSuccess.ErrorCodeDescription;
                 }
-                else
+                else if (fiskMessages != null && fiskMessages.Any())
                 {
                     var fiskMsg = fiskMessages.OrderByDescending(m => m.DateOfFiscalization).First();
                     if (fiskMsg.Status == (int)Messaging.Enums.ElectronicInvoiceMessageResponseStatusEnum.Error)

@@ -827,6 +827,11 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 throw new Exceptions.FiscalizationException(CreateErrorFromErrorType(error, "ChangeB2BIncomingInvoiceErrorResponse", "ChangeB2BIncomingInvoice - Pogreška kod obrade zahtjeva na provideru."));
                 
             }
+
+            if (changeIncomingInvoiceStatus.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
+            {
+                throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("NotAccepted", $"Zahtjev nije prihvaćen. Oznaka: {changeIncomingInvoiceStatus.MessageAck.AckStatusCode}, Opis greške: {changeIncomingInvoiceStatus.MessageAck.AckStatusText}"));
+            }
         }
 
         public FinaModels.OutgoingDocumentResult ProcessGetB2BOutgoingInvoice(string documentIdentifier, string getOutgoingDocumentResponse)
@@ -997,6 +1002,11 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
         public void ProcessChangeOutgoingInvoiceStatusResponse(string changeOutgoingInvoiceStatusResponse)
         {
             var changeOutgoingInvoiceStatus = Helpers.Xml.XmlHelper.DeserializeSoapBody<Contracts.Fina.B2BWebService.ChangeB2BOutgoingInvoiceStatusAckMsg>(changeOutgoingInvoiceStatusResponse);
+            if (changeOutgoingInvoiceStatus == null)
+            {
+                throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EmptyResponse", "Odgovor od providera nije moguće obraditi"));
+            }
+
             if (changeOutgoingInvoiceStatus.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("ChangeOutgoingInvoiceStatusNotAccepted", $"ChangeOutgoingInvoiceStatus zahtjev nije prihvaćen. Oznaka: {changeOutgoingInvoiceStatus.MessageAck.AckStatusCode}, Opis greške: {changeOutgoingInvoiceStatus.MessageAck.AckStatusText}"));
@@ -1119,6 +1129,11 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
         public void ProcessReportUndeliveredDocumentRequest(string sendB2BOutgoingInvoiceReportingResponse)
         {
             var sendOutgoingInvoiceReporting = Helpers.Xml.XmlHelper.DeserializeSoapBody<Contracts.Fina.SendB2BWebService.SendB2BOutgoingInvoiceReportingAckMsg>(sendB2BOutgoingInvoiceReportingResponse);
+            if (sendOutgoingInvoiceReporting == null)
+            {
+                throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EmptyResponse", "Odgovor od providera nije moguće obraditi"));
+            }
+
             if (sendOutgoingInvoiceReporting.MessageAck.AckStatus != Contracts.Fina.SendB2BWebService.AckStatusType.ACCEPTED)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("SendB2BOutgoingInvoiceReportingNotAccepted", $"SendB2BOutgoingInvoiceReporting zahtjev nije prihvaćen. Oznaka: {sendOutgoingInvoiceReporting.MessageAck.AckStatusCode}, Opis greške: {sendOutgoingInvoiceReporting.MessageAck.AckStatusText}"));
@@ -1243,6 +1258,11 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EmptyResponse", "Odgovor od providera nije moguće obraditi"));
             }
 
+            if (sendOutgoingInvoiceFiskStatus.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
+            {
+                throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("NotAccepted", $"Zahtjev nije prihvaćen. Oznaka: {sendOutgoingInvoiceFiskStatus.MessageAck.AckStatusCode}, Opis greške: {sendOutgoingInvoiceFiskStatus.MessageAck.AckStatusText}"));
+            }
+
             var item = sendOutgoingInvoiceFiskStatus.Item;
 
             if (item is Contracts.Fina.B2BWebService.ErrorType)
@@ -1328,6 +1348,10 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                     return Contracts.Fina.B2BWebService.InvoiceStatusTypeStatusCode.REJECTED;
                 case Enums.DocumentStatusEnum.PaymentReceived:
                     return Contracts.Fina.B2BWebService.InvoiceStatusTypeStatusCode.PAYMENT_RECEIVED;
+                case Enums.DocumentStatusEnum.PaymentFulfilled:
+                    return Contracts.Fina.B2BWebService.InvoiceStatusTypeStatusCode.PAYMENT_FULFILLED;
+                case Enums.DocumentStatusEnum.PaymentPartiallyFulfilled:
+                    return Contracts.Fina.B2BWebService.InvoiceStatusTypeStatusCode.PAYMENT_PARTIALLY_FULFILLED;
                 default: throw new ArgumentException($"Unknown document status value");
             }
         }

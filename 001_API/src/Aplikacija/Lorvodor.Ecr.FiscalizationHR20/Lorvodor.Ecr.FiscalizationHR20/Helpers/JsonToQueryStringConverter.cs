@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -44,7 +45,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Helpers
             }
             else
             {
-                dict[prefix] = token.ToString();
+                dict[prefix] = token.Type == JTokenType.Boolean ? token.ToString().ToLowerInvariant() : ((JValue)token).ToString(CultureInfo.InvariantCulture);
             }
         }
     }

@@ -18,7 +18,12 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Helpers.Xml
             var nsManager = new XmlNamespaceManager(document.NameTable);
             nsManager.AddNamespace("wsu",
                 "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd");
-            return document.SelectSingleNode("//*[@wsu:Id='" + idValue + "']", nsManager) as XmlElement;
+            foreach (XmlElement element in document.SelectNodes("//*[@wsu:Id]", nsManager))
+            {
+                if (element.GetAttribute("Id", nsManager.LookupNamespace("wsu")) == idValue)
+                    return element;
+            }
+            return null;
         }
     }
 }

@@ -381,6 +381,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.B2BWebService
     public class ChangeB2BIncomingInvoiceStatusAckMsg
     {
         [XmlElement(Namespace = FinaNamespaces.Components)]
+        public MessageAckType MessageAck { get; set; }
+        [XmlElement(Namespace = FinaNamespaces.Components)]
         public ErrorType Error { get; set; }
     }
 
@@ -509,6 +511,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.B2BWebService
     [XmlRoot(Namespace = FinaNamespaces.GetIncomingFiskStatus, IsNullable = false)]
     public class GetB2BIncomingInvoiceFiskStatusAckMsg
     {
+        [XmlElement(Namespace = FinaNamespaces.Components)]
+        public MessageAckType MessageAck { get; set; }
+
         [XmlElement("B2BIncomingInvoiceFiskStatus", typeof(GetB2BIncomingInvoiceFiskStatusAckMsgB2BIncomingInvoiceFiskStatus))]
         [XmlElement("Error", typeof(ErrorType), Namespace = FinaNamespaces.Components)]
         public object Item { get; set; }
