@@ -213,6 +213,30 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Tests
             Assert.Equal(new[] { id }, response.ElectronicIds);
         }
 
+        [Fact]
+        public void GetDocumentElectronicId_answers_an_empty_window_with_no_ids_and_reports_failed_queries_and_outgoing_lookups()
+        {
+            GetDocumentElectronicIdResponse Lookup(string oib, string token, string issueDate, DocumentDirectionEnum direction)
+            {
+                var request = Envelope<GetDocumentElectronicIdRequest>(oib, token);
+                request.DocumentId = _number;
+                request.DocumentIssueDate = issueDate;
+                request.DocumentDirection = (int)direction;
+                return _service.GetDocumentElectronicId(request);
+            }
+
+            var emptyWindow = Lookup(Buyer, null, "2001-01-15T12:00:00.000+01:00", DocumentDirectionEnum.Incoming);
+            var unknownToken = Lookup(Buyer, "no-such-token", IssueDate, DocumentDirectionEnum.Incoming);
+            var outgoing = Lookup(Supplier, null, IssueDate, DocumentDirectionEnum.Outgoing);
+
+            Assert.True(emptyWindow.Success, Errors(emptyWindow.Errors));
+            Assert.Empty(emptyWindow.ElectronicIds);
+            Assert.False(unknownToken.Success);
+            Assert.NotEmpty(unknownToken.Errors);
+            Assert.False(outgoing.Success);
+            Assert.Equal("NotSupported", outgoing.Errors.Single().Code);
+        }
+
         [Theory]
         [InlineData("HR" + Buyer, true)]
         [InlineData("11111111111", false)] // no such organisation

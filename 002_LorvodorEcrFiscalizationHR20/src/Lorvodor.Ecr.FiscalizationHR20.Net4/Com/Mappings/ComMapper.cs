@@ -361,7 +361,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Mappings
 				DocumentNumber = request.DocumentNumber,
 				BuyerTaxNumber = request.BuyerTaxNumber,
 				SupplierTaxNumber = request.SupplierTaxNumber,
-				DocumentIssueDate = request.DocumentIssueDate.TryParseToDateTime().Value,
+				DocumentIssueDate = request.DocumentIssueDate.TryParseToDateTime().GetValueOrDefault(),
 			};
 		}
 
@@ -406,12 +406,12 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Mappings
 					request.AuthenticationCertificatePassword),
 				DocumentIdentifier = request.DocumentIdentifier,
 				PaidAmount = request.PaidAmount,
-				PaymentDate = request.PaymentDate.TryParseToDateTime().Value,
+				PaymentDate = request.PaymentDate.TryParseToDateTime().GetValueOrDefault(),
 				PaymentMethod = request.PaymentMethod,
 				DocumentNumber = request.DocumentNumber,
 				BuyerTaxNumber = request.BuyerTaxNumber,
 				SupplierTaxNumber = request.SupplierTaxNumber,
-				DocumentIssueDate = request.DocumentIssueDate.TryParseToDateTime().Value,
+				DocumentIssueDate = request.DocumentIssueDate.TryParseToDateTime().GetValueOrDefault(),
 			};
 		}
 

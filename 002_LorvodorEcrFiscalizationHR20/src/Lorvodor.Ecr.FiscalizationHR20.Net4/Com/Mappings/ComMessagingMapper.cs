@@ -419,9 +419,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Mappings
                     }
                 }
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-
+                throw new ArgumentException("Certifikat nije moguće učitati: " + ex.Message, nameof(authenticationCertificateBase64), ex);
             }
 
             return new FiscalizationProviderSettings()

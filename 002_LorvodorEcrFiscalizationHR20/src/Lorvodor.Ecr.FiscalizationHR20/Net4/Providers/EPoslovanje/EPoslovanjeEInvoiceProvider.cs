@@ -522,7 +522,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
                         var inboxDocuments = inboxResponse.Documents;
                         response.ElectronicIds = new List<string>();
 
-                        if (inboxDocuments != null && inboxDocuments.Any())
+                        if (inboxDocuments != null)
                         {
                             var matchingInboxDocuments = inboxDocuments.Where(d => d.SupplierDocumentId == request.DocumentId);
 
@@ -547,15 +547,15 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
                         //api call
                         var retryInboxResponse = QueryInbox(retryInboxParameters);
 
-                        response.ProviderRawRequest = inboxResponse.ProviderRawRequest;
-                        response.ProviderRawResponse = inboxResponse.ProviderRawResponse;
+                        response.ProviderRawRequest = retryInboxResponse.ProviderRawRequest;
+                        response.ProviderRawResponse = retryInboxResponse.ProviderRawResponse;
 
                         if (retryInboxResponse.Success)
                         {
                             var retryInboxDocuments = retryInboxResponse.Documents;
                             response.ElectronicIds = new List<string>();
 
-                            if (retryInboxDocuments != null && retryInboxDocuments.Any())
+                            if (retryInboxDocuments != null)
                             {
                                 var matchingRetryDocuments = retryInboxDocuments.Where(d => d.SupplierDocumentId == request.DocumentId);
 
@@ -566,10 +566,19 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
                             }
                             else
                             {
-                                throw new FiscalizationException(inboxResponse.Errors);
+                                throw new FiscalizationException(retryInboxResponse.Errors);
                             }
                         }
+                        else
+                        {
+                            throw new FiscalizationException(retryInboxResponse.Errors);
+                        }
                     }
+                }
+                else
+                {
+                    throw new FiscalizationException(new FiscalizationError("NotSupported",
+                        $"ePoslovanje nema podržano dohvaćanje elektroničkog identifikatora za smjer: {request.DocumentDirection}"));
                 }
                 response.Success = true;
             }
