@@ -228,6 +228,23 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Tests
             Assert.Equal(new[] { id }, response.ElectronicIds);
         }
 
+        [Fact]
+        public void GetDocumentElectronicId_reports_an_outgoing_lookup_and_failed_inbox_queries_as_errors()
+        {
+            GetDocumentElectronicIdResponse Lookup(string oib, string token, DocumentDirectionEnum direction) => _service.GetDocumentElectronicId(new GetDocumentElectronicIdRequest
+            {
+                ProviderSettings = Settings(oib, token), DocumentId = _number, DocumentIssueDate = IssueDate, DocumentDirection = direction
+            });
+
+            var outgoing = Lookup(Supplier, null, DocumentDirectionEnum.Outgoing);
+            var unknownToken = Lookup(Buyer, "no-such-token", DocumentDirectionEnum.Incoming);
+
+            Assert.False(outgoing.Success);
+            Assert.Equal("NotSupported", outgoing.Errors.Single().Code);
+            Assert.False(unknownToken.Success);
+            Assert.Equal("HttpRequestFailed", unknownToken.Errors.Single().Code);
+        }
+
         [Theory]
         [InlineData(Buyer, true)]
         [InlineData("HR11111111111", false)] // no such organisation

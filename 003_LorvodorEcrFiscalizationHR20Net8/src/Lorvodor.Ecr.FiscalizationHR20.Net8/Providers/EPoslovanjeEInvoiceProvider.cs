@@ -370,7 +370,7 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
 
                     response.ElectronicIds = new List<string>();
 
-                    if (documents != null && documents.Any())
+                    if (documents != null)
                     {
                         var documentsWithSupplierDocumentId =
                             documents.Where(d => d.SupplierDocumentId == request.DocumentId);
@@ -396,8 +396,8 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
                     };
 
                     var fallbackResponse = this.QueryInbox(fallbackRequest);
-                    response.ProviderRawRequest = queryInboxResponse.ProviderRawRequest;
-                    response.ProviderRawResponse = queryInboxResponse.ProviderRawResponse;
+                    response.ProviderRawRequest = fallbackResponse.ProviderRawRequest;
+                    response.ProviderRawResponse = fallbackResponse.ProviderRawResponse;
 
                     if (fallbackResponse.Success)
                     {
@@ -405,7 +405,7 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
 
                         response.ElectronicIds = new List<string>();
 
-                        if (fallbackDocuments != null && fallbackDocuments.Any())
+                        if (fallbackDocuments != null)
                         {
                             var documentsWithSupplierDocumentId =
                                 fallbackDocuments.Where(d => d.SupplierDocumentId == request.DocumentId);
@@ -419,10 +419,19 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
                         }
                         else
                         {
-                            throw new FiscalizationException(queryInboxResponse.Errors);
+                            throw new FiscalizationException(fallbackResponse.Errors);
                         }
                     }
+                    else
+                    {
+                        throw new FiscalizationException(fallbackResponse.Errors);
+                    }
                 }
+            }
+            else
+            {
+                throw new FiscalizationException(new FiscalizationError("NotSupported",
+                    $"ePoslovanje nema podržano dohvaćanje elektroničkog identifikatora za smjer: {request.DocumentDirection}"));
             }
             response.Success = true;
         }
