@@ -809,7 +809,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                     throw new FiscalizationException(new FiscalizationError("GetDocumentElectronicIdFailed", $"GetDocumentElectronicId response is null"));
                 }
                 
-                response.ElectronicIds = responseMessage.Ttems.Select(i => i.DocumentId).ToList();
+                response.ElectronicIds = responseMessage.Items.Select(i => i.DocumentId).ToList();
                 response.Success = true;
             }
             catch (FiscalizationException ex)

@@ -986,7 +986,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.LorvodorERacun
                     {
                         throw new FiscalizationException(new FiscalizationError("GetDocumentElectronicIdFailed", "GetDocumentElectronicId response is null"));
                     }
-                    response.ElectronicIds = byNumberResponse.Ttems.Select(i => i.DocumentId).ToList();
+                    response.ElectronicIds = byNumberResponse.Items.Select(i => i.DocumentId).ToList();
                 }
                 else
                 {

@@ -7,7 +7,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.LorvodorERacun.Messaging {
         /// <summary>
         /// Gets or sets items.
         /// </summary>
-        [JsonProperty("items")] public MelmeriaGetDocumentByNumberResponseItem[] Ttems { get; set; }
+        [JsonProperty("items")] public MelmeriaGetDocumentByNumberResponseItem[] Items { get; set; }
     }
 
     /// <summary>Item model.</summary>
