@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 // FINA B2B (sync/erp) message contracts in svcutil XmlSerializer form, reduced to the members FinaMessageHandler uses.
 // Enums (AckStatusType, InvoiceStatusType*, OutgoingInvoiceStatusTypeStatusCode, ItemChoiceType, ItemChoiceType1) live in
-// InvoiceWebServiceComponents_2025_v0_9.cs and Service_References/FinaB2B/Reference.cs.
+// InvoiceWebServiceComponents_2025_v0_9.cs and Reference.cs.
 namespace Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.B2BWebService
 {
     internal static class FinaNamespaces

@@ -2,7 +2,7 @@ using System.Xml.Serialization;
 
 // FINA B2B (pki) message contracts in svcutil XmlSerializer form, reduced to the members FinaMessageHandler uses.
 // Enums (AckStatusType, ItemChoiceType, ItemChoiceType1, *EnvelopeSpecificationIdentifier, *EnvelopeXMLStandard)
-// live in Service_References/FinaB2BEInvoice/Reference.cs.
+// live in Reference.cs.
 namespace Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService
 {
     internal static class FinaNamespaces
