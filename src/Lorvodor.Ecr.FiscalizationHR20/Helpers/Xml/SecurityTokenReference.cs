@@ -17,15 +17,15 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Helpers.Xml
 
         public override XmlElement GetXml()
         {
-            var str = _doc.CreateElement("wsse", "SecurityTokenReference",
+            var tokenReference = _doc.CreateElement("wsse", "SecurityTokenReference",
                 "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
             var reference = _doc.CreateElement("wsse", "Reference",
                 "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
             reference.SetAttribute("URI", "#" + _id);
             reference.SetAttribute("ValueType",
                 "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3");
-            str.AppendChild(reference);
-            return str;
+            tokenReference.AppendChild(reference);
+            return tokenReference;
         }
 
         public override void LoadXml(XmlElement element)
