@@ -26,8 +26,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20
         /// </summary>
         protected FiscalizationProviderBase(FiscalizationProviderType providerType, FiscalizationProviderSettings providerSettings)
         {
-            this._providerType = providerType;
-            this._providerSettings = providerSettings;
+            _providerType = providerType;
+            _providerSettings = providerSettings;
         }
 
         protected FiscalizationProviderSettings ProviderSettings { get { return _providerSettings; } }

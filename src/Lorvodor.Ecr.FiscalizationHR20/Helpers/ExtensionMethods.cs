@@ -129,7 +129,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Helpers
                     return null;
 
                 // Convert byte array to string
-                string xmlString = System.Text.Encoding.UTF8.GetString(xmlBytes);
+                string xmlString = Encoding.UTF8.GetString(xmlBytes);
 
                 // Remove BOM if present
                 if (xmlString.Length > 0 && xmlString[0] == '\uFEFF')
