@@ -10,13 +10,13 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Helpers
     public static class ExtensionMethods
     {
         /// <summary>
-        /// Converts a DateTime to a union timestamp string format >=YYYY-MM-DDTHH:MM:SS.000+UTC_OFFSET
+        /// Converts a DateTime to an ISO 8601 timestamp string format >=YYYY-MM-DDTHH:MM:SS.000+UTC_OFFSET
         /// </summary>
         /// <param name="dateTime">The DateTime to convert</param>
         /// <returns>A string representation in the format YYYY-MM-DDTHH:MM:SS.000+UTC_OFFSET</returns>
         public static string ToIso8601String(this DateTime dateTime)
         {
-            // 1. return null if DateTime is equal to DateTime.MinValue
+            // return null if DateTime is equal to DateTime.MinValue
             if (dateTime == DateTime.MinValue)
                 return null;
 
@@ -24,7 +24,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Helpers
         }
 
         /// <summary>
-        /// Converts a nullable DateTime to a union timestamp string format
+        /// Converts a nullable DateTime to an ISO 8601 timestamp string format
         /// </summary>
         /// <param name="dateTime">The nullable DateTime to convert</param>
         /// <returns>A string representation in the format YYYY-MM-DDTHH:MM:SS.000+UTC_OFFSET or null if the input is null</returns>
@@ -37,7 +37,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Helpers
         }
 
         /// <summary>
-        /// Parses a union timestamp string in >=YYYY-MM-DDTHH:MM:SS.000+UTC_OFFSET format to a DateTime object.
+        /// Parses an ISO 8601 timestamp string in >=YYYY-MM-DDTHH:MM:SS.000+UTC_OFFSET format to a DateTime object.
         /// </summary>
         /// <param name="dateTimeString">The string to parse</param>
         /// <returns>A DateTime object if parsing is successful, otherwise null</returns>
