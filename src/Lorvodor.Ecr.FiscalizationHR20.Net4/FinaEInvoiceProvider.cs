@@ -56,8 +56,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
             try
             {
                 // Build and sign the request
-                var echoJson = _messageHandler.BuildEchoRequest();
-                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(echoJson, ProviderSettings.Authentication.Certificate);
+                var echoMessage = _messageHandler.BuildEchoRequest();
+                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(echoMessage, ProviderSettings.Authentication.Certificate);
                 result.ProviderRawRequest = requestBody;
 
                 // Use WebRequestHelper to make the actual SOAP request to FINA
@@ -105,10 +105,10 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                 var dateTo = request.DateTo;
                 var documentStatus = request.DocumentStatus;
 
-                var requestJson = _messageHandler.BuildGetIncomingInvoiceListRequest(
+                var requestMessage = _messageHandler.BuildGetIncomingInvoiceListRequest(
                     dateFrom, dateTo, documentStatus, request.DocumentIdentifier);
 
-                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);
+                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestMessage, ProviderSettings.Authentication.Certificate);
                 invoicesResponse.ProviderRawRequest = requestBody;
 
                 var responseXml = WebRequestHelper.PostSoapRequest(
@@ -151,7 +151,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                var invoiceJson = request.Document.SerializeToXmlString();
+                var invoiceXml = request.Document.SerializeToXmlString();
 
                 // Use external signing service
                 var tagName = "Invoice";
@@ -161,11 +161,11 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                     tagName = "CreditNote";
                 }
 
-                string signedXml = GetSignedXmlFromExternalService(tagName, invoiceJson);
+                string signedXml = GetSignedXmlFromExternalService(tagName, invoiceXml);
 
-                var requestJson = _messageHandler.BuildSendOutgoingInvoice(request, signedXml);
+                var requestMessage = _messageHandler.BuildSendOutgoingInvoice(request, signedXml);
 
-                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);
+                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestMessage, ProviderSettings.Authentication.Certificate);
                 responseValue.ProviderRawRequest = requestBody;
 
                 var responseXml = WebRequestHelper.PostSoapRequest(
@@ -209,9 +209,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
             {
                 string documentIdentifier = request.DocumentIdentifier;
 
-                var requestJson = _messageHandler.BuildIncomingDocumentRequest(documentIdentifier);
+                var requestMessage = _messageHandler.BuildIncomingDocumentRequest(documentIdentifier);
 
-                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);
+                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestMessage, ProviderSettings.Authentication.Certificate);
                 getIncomingXMLDocumentResponse.ProviderRawRequest = requestBody;
 
                 var responseXml = WebRequestHelper.PostSoapRequest(
@@ -266,9 +266,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                 var dateTo = request.DateTo;
                 var documentStatus = request.DocumentStatus;
                 var documentIdentifier = request.DocumentIdentifier;
-                var requestJson = _messageHandler.BuildGetOutgoingInvoiceListRequest(dateFrom, dateTo, documentStatus, documentIdentifier);
+                var requestMessage = _messageHandler.BuildGetOutgoingInvoiceListRequest(dateFrom, dateTo, documentStatus, documentIdentifier);
 
-                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);
+                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestMessage, ProviderSettings.Authentication.Certificate);
                 invoicesResponse.ProviderRawRequest = requestBody;
 
                 var responseXml = WebRequestHelper.PostSoapRequest(
@@ -313,9 +313,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
             {
                 string documentIdentifier = request.DocumentIdentifier;
 
-                var requestJson = _messageHandler.BuildGetOutgoingDocumentRequest(documentIdentifier);
+                var requestMessage = _messageHandler.BuildGetOutgoingDocumentRequest(documentIdentifier);
 
-                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);
+                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestMessage, ProviderSettings.Authentication.Certificate);
                 getOutgoingDocumentResponse.ProviderRawRequest = requestBody;
 
                 var responseXml = WebRequestHelper.PostSoapRequest(
@@ -327,12 +327,12 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
                 getOutgoingDocumentResponse.ProviderRawResponse = responseXml;
 
-                var incomingDocumentResult = _messageHandler.ProcessGetB2BOutgoingInvoice(documentIdentifier, responseXml);
+                var outgoingDocumentResult = _messageHandler.ProcessGetB2BOutgoingInvoice(documentIdentifier, responseXml);
 
-                getOutgoingDocumentResponse.Document = incomingDocumentResult.Document;
-                getOutgoingDocumentResponse.DocumentStatus = incomingDocumentResult.DocumentStatus;
-                getOutgoingDocumentResponse.DocumentIdentifier = incomingDocumentResult.DocumentIdentifier;
-                getOutgoingDocumentResponse.OriginalXmlDocument = incomingDocumentResult.OriginalXmlDocument;
+                getOutgoingDocumentResponse.Document = outgoingDocumentResult.Document;
+                getOutgoingDocumentResponse.DocumentStatus = outgoingDocumentResult.DocumentStatus;
+                getOutgoingDocumentResponse.DocumentIdentifier = outgoingDocumentResult.DocumentIdentifier;
+                getOutgoingDocumentResponse.OriginalXmlDocument = outgoingDocumentResult.OriginalXmlDocument;
 
                 getOutgoingDocumentResponse.Success = true;
             }
@@ -362,9 +362,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                var requestJson = _messageHandler.BuildChangeIncomingDocumentStatusRequest(request);
+                var requestMessage = _messageHandler.BuildChangeIncomingDocumentStatusRequest(request);
 
-                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);
+                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestMessage, ProviderSettings.Authentication.Certificate);
                 changeIncomingDocumentStatusResponse.ProviderRawRequest = requestBody;
 
                 var responseXml = WebRequestHelper.PostSoapRequest(
@@ -407,9 +407,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                var requestJson = _messageHandler.BuildChangeOutgoingInvoiceStatusRequest(request);
+                var requestMessage = _messageHandler.BuildChangeOutgoingInvoiceStatusRequest(request);
 
-                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);
+                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestMessage, ProviderSettings.Authentication.Certificate);
                 markInvoiceAsPaidResponse.ProviderRawRequest = requestBody;
 
                 var responseXml = WebRequestHelper.PostSoapRequest(
@@ -574,7 +574,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                var invoiceJson = request.Document.SerializeToXmlString();
+                var invoiceXml = request.Document.SerializeToXmlString();
                 
                 var tagName = "Invoice";
 
@@ -583,11 +583,11 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                     tagName = "CreditNote";
                 }
 
-                string signedXml = GetSignedXmlFromExternalService(tagName, invoiceJson);
+                string signedXml = GetSignedXmlFromExternalService(tagName, invoiceXml);
 
-                var requestJson = _messageHandler.BuildReportUndeliveredDocumentRequest(request, signedXml);
+                var requestMessage = _messageHandler.BuildReportUndeliveredDocumentRequest(request, signedXml);
 
-                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);
+                string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestMessage, ProviderSettings.Authentication.Certificate);
                 responseValue.ProviderRawRequest = requestBody;
 
                 var responseXml = WebRequestHelper.PostSoapRequest(
@@ -637,13 +637,13 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
             {
                 if (request.DocumentDirection == DocumentDirectionEnum.Outgoing)
                 {
-                    var requestJson = _messageHandler.BuildGetOutgoingInvoiceListRequest(
+                    var requestMessage = _messageHandler.BuildGetOutgoingInvoiceListRequest(
                         request.DocumentIssueDate,
                         request.DocumentIssueDate.AddDays(1).AddTicks(-1),
                         DocumentStatusEnum.Undefined,
                         null);
 
-                    string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);
+                    string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestMessage, ProviderSettings.Authentication.Certificate);
                     response.ProviderRawRequest = requestBody;
 
                     var responseXml = WebRequestHelper.PostSoapRequest(
@@ -673,13 +673,13 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                 }
                 else
                 {
-                    var requestJson = _messageHandler.BuildGetIncomingInvoiceListRequest(
+                    var requestMessage = _messageHandler.BuildGetIncomingInvoiceListRequest(
                         request.DocumentIssueDate,
                         request.DocumentIssueDate.AddDays(1).AddTicks(-1),
                         DocumentStatusEnum.Undefined,
                         null);
 
-                    string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestJson, ProviderSettings.Authentication.Certificate);
+                    string requestBody = XmlHelper.SignXmlAndBuildEnvelope(requestMessage, ProviderSettings.Authentication.Certificate);
                     response.ProviderRawRequest = requestBody;
 
                     var responseXml = WebRequestHelper.PostSoapRequest(
