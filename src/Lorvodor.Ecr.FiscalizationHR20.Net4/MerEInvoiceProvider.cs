@@ -87,16 +87,16 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                // Create request XML
-                var xmlRequest = _messageHandler.BuildSendOutgoingDocumentRequest(request);
+                // Create request JSON
+                var providerRequest = _messageHandler.BuildSendOutgoingDocumentRequest(request);
                 
-                var xmlResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/send", xmlRequest);
+                var providerResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/send", providerRequest);
                 
-                response.ProviderRawRequest = xmlRequest;
+                response.ProviderRawRequest = providerRequest;
                 
-                var merSendDocumentResponse = _messageHandler.ProcessSendOutgoingDocumentResponse(xmlResponse);
+                var merSendDocumentResponse = _messageHandler.ProcessSendOutgoingDocumentResponse(providerResponse);
                 
-                response.ProviderRawResponse = xmlResponse;
+                response.ProviderRawResponse = providerResponse;
                 response.DocumentIdentifier = merSendDocumentResponse.ElectronicId.ToString();
                 
                 response.Success = true;
@@ -125,16 +125,16 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                // Create request XML
-                var xmlRequest = _messageHandler.BuildQueryDocumentProcessStatusInbox(request);
+                // Create request JSON
+                var providerRequest = _messageHandler.BuildQueryDocumentProcessStatusInbox(request);
                 
-                response.ProviderRawRequest = xmlRequest;
+                response.ProviderRawRequest = providerRequest;
                 
-                var xmlResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/queryDocumentProcessStatusInbox", xmlRequest);
+                var providerResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/queryDocumentProcessStatusInbox", providerRequest);
                 
-                response.ProviderRawResponse = xmlResponse;
+                response.ProviderRawResponse = providerResponse;
                 
-                var queryInboxResponse = _messageHandler.ProcessQueryDocumentProcessStatusInbox(xmlResponse);
+                var queryInboxResponse = _messageHandler.ProcessQueryDocumentProcessStatusInbox(providerResponse);
                 
                 response.Documents = queryInboxResponse;
                 
@@ -164,18 +164,18 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                // Create request XML
-                var xmlRequest = _messageHandler.BuildElectronicDocumentRequest(request);
+                // Create request JSON
+                var providerRequest = _messageHandler.BuildElectronicDocumentRequest(request);
                 
-                response.ProviderRawRequest = xmlRequest;
+                response.ProviderRawRequest = providerRequest;
                 
-                var xmlResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/receive", xmlRequest);
+                var providerResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/receive", providerRequest);
                 
-                response.ProviderRawResponse = xmlResponse;
+                response.ProviderRawResponse = providerResponse;
                 
-                var document = new ElectronicDocument(xmlResponse, true);
+                var document = new ElectronicDocument(providerResponse, true);
                 
-                response.OriginalXmlDocument = xmlResponse;
+                response.OriginalXmlDocument = providerResponse;
                 response.Document = document;
                 response.DocumentIdentifier = request.DocumentIdentifier;
                 response.Success = true;
@@ -204,16 +204,16 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                // Create request XML
-                var xmlRequest = _messageHandler.BuildQueryDocumentProcessStatusOutbox(request);
+                // Create request JSON
+                var providerRequest = _messageHandler.BuildQueryDocumentProcessStatusOutbox(request);
                 
-                response.ProviderRawRequest = xmlRequest;
+                response.ProviderRawRequest = providerRequest;
                 
-                var xmlResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/queryDocumentProcessStatusOutbox", xmlRequest); 
+                var providerResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/queryDocumentProcessStatusOutbox", providerRequest); 
                 
-                response.ProviderRawResponse = xmlResponse;
+                response.ProviderRawResponse = providerResponse;
                 
-                var queryOutboxResponse = _messageHandler.ProcessQueryDocumentProcessStatusOutbox(xmlResponse);
+                var queryOutboxResponse = _messageHandler.ProcessQueryDocumentProcessStatusOutbox(providerResponse);
                 
                 response.Documents = queryOutboxResponse;
                 response.Success = true;
@@ -242,20 +242,20 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                // Create request XML
-                var xmlRequest = _messageHandler.BuildElectronicDocumentRequest(request);
+                // Create request JSON
+                var providerRequest = _messageHandler.BuildElectronicDocumentRequest(request);
                 
-                response.ProviderRawRequest = xmlRequest;
+                response.ProviderRawRequest = providerRequest;
                 
-                var xmlResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/receive", xmlRequest);
+                var providerResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/receive", providerRequest);
                 
-                response.ProviderRawResponse = xmlResponse;
+                response.ProviderRawResponse = providerResponse;
                 
-                var document = new ElectronicDocument(xmlResponse, false);
+                var document = new ElectronicDocument(providerResponse, false);
 
                 response.Document = document;
                 response.DocumentIdentifier = request.DocumentIdentifier;
-                response.OriginalXmlDocument = xmlResponse;
+                response.OriginalXmlDocument = providerResponse;
                 response.Success = true;
             }
             catch (FiscalizationException fe)
@@ -509,16 +509,16 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
             {
                 if (request.DocumentDirection == DocumentDirectionEnum.Outgoing)
                 {
-                    // Create request XML
-                    var xmlRequest = _messageHandler.BuildQueryDocumentProcessStatusOutbox(request.DocumentId, request.DocumentIssueDate.Year);
+                    // Create request JSON
+                    var providerRequest = _messageHandler.BuildQueryDocumentProcessStatusOutbox(request.DocumentId, request.DocumentIssueDate.Year);
                     
-                    response.ProviderRawRequest = xmlRequest;
+                    response.ProviderRawRequest = providerRequest;
                     
-                    var xmlResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/queryDocumentProcessStatusOutbox", xmlRequest); 
+                    var providerResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/queryDocumentProcessStatusOutbox", providerRequest); 
                 
-                    response.ProviderRawResponse = xmlResponse;
+                    response.ProviderRawResponse = providerResponse;
                     
-                    var queryOutboxResponse = _messageHandler.ProcessQueryDocumentProcessStatusOutbox(xmlResponse);
+                    var queryOutboxResponse = _messageHandler.ProcessQueryDocumentProcessStatusOutbox(providerResponse);
                     
                     if (queryOutboxResponse != null && queryOutboxResponse.Any())
                     {
@@ -535,16 +535,16 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                 }
                 else
                 {
-                    // Create request XML
-                    var xmlRequest = _messageHandler.BuildQueryDocumentProcessStatusInbox(request.DocumentId, request.DocumentIssueDate.Year);
+                    // Create request JSON
+                    var providerRequest = _messageHandler.BuildQueryDocumentProcessStatusInbox(request.DocumentId, request.DocumentIssueDate.Year);
                     
-                    response.ProviderRawRequest = xmlRequest;
+                    response.ProviderRawRequest = providerRequest;
                     
-                    var xmlResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/queryDocumentProcessStatusInbox", xmlRequest); 
+                    var providerResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/apis/v2/queryDocumentProcessStatusInbox", providerRequest); 
                 
-                    response.ProviderRawResponse = xmlResponse;
+                    response.ProviderRawResponse = providerResponse;
                     
-                    var queryInboxResponse = _messageHandler.ProcessQueryDocumentProcessStatusInbox(xmlResponse);
+                    var queryInboxResponse = _messageHandler.ProcessQueryDocumentProcessStatusInbox(providerResponse);
                     
                     if (queryInboxResponse != null && queryInboxResponse.Any())
                     {
@@ -586,15 +586,15 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                var xmlRequest = _messageHandler.BuildCheckIdentifierRequest(request);
+                var providerRequest = _messageHandler.BuildCheckIdentifierRequest(request);
                 
-                response.ProviderRawRequest = xmlRequest;
+                response.ProviderRawRequest = providerRequest;
                 
-                var xmlResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/api/mps/check", xmlRequest);
+                var providerResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/api/mps/check", providerRequest);
                 
-                response.ProviderRawResponse = xmlResponse;
+                response.ProviderRawResponse = providerResponse;
                 
-                var checkStatusResponse = _messageHandler.ProcessCheckIdentifierResponse(xmlResponse);
+                var checkStatusResponse = _messageHandler.ProcessCheckIdentifierResponse(providerResponse);
 
                 if (checkStatusResponse == null)
                 {
@@ -605,7 +605,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
                     response.IsAmsRegistered = true;
                 }
                 
-                response.ProviderRawResponse = xmlResponse;
+                response.ProviderRawResponse = providerResponse;
                 response.Success = true;
             }
             catch (FiscalizationException fe)
@@ -633,18 +633,18 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                // Create request XML
-                var xmlRequest = _messageHandler.BuildGetOutcomingDocumentStatusRequest(request);
+                // Create request JSON
+                var providerRequest = _messageHandler.BuildGetOutcomingDocumentStatusRequest(request);
                 
-                response.ProviderRawRequest = xmlRequest;
+                response.ProviderRawRequest = providerRequest;
                 
-                var xmlResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/api/fiscalization/statusOutbox", xmlRequest);
+                var providerResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/api/fiscalization/statusOutbox", providerRequest);
                 
-                response.ProviderRawResponse = xmlResponse;
+                response.ProviderRawResponse = providerResponse;
                 
-                var messages = _messageHandler.ProcessGetOutcomingDocumentStatusResponse(xmlResponse);
+                var messages = _messageHandler.ProcessGetOutcomingDocumentStatusResponse(providerResponse);
                 
-                response.ProviderRawResponse = xmlResponse;
+                response.ProviderRawResponse = providerResponse;
                 response = _messageHandler.FillGetOutgoingDocumentStatusResponse(response, messages, request);
                 response.Success = true;
             }
@@ -673,18 +673,18 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4
 
             try
             {
-                // Create request XML
-                var xmlRequest = _messageHandler.BuildGetIncomingDocumentStatusRequest(request);
+                // Create request JSON
+                var providerRequest = _messageHandler.BuildGetIncomingDocumentStatusRequest(request);
                 
-                response.ProviderRawRequest = xmlRequest;
+                response.ProviderRawRequest = providerRequest;
                 
-                var xmlResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/api/fiscalization/statusInbox", xmlRequest);
+                var providerResponse = WebRequestHelper.PostJson($"{_apiBaseUrl}/api/fiscalization/statusInbox", providerRequest);
                 
-                response.ProviderRawResponse = xmlResponse;
+                response.ProviderRawResponse = providerResponse;
                 
-                var messages = _messageHandler.ProcessGetIncomingDocumentStatusResponse(xmlResponse);
+                var messages = _messageHandler.ProcessGetIncomingDocumentStatusResponse(providerResponse);
                 
-                response.ProviderRawResponse = xmlResponse;
+                response.ProviderRawResponse = providerResponse;
                 response = _messageHandler.FillGetIncomingDocumentStatusResponse(response, messages, request);
                 response.Success = true;
             }
