@@ -240,14 +240,14 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Providers.EPoslovanje
                     HandleWebException(wex, response, "SendOutgoingDocumentFailed", "SendOutgoingDocument zahtjev nije prošao.");
                 }
 
-                PondiSendDocumentResponse messages = _messageHandler.ProcessSendOutgoingDocumentResponse(responseRaw);
-                if (messages?.Id == null || String.IsNullOrWhiteSpace(messages.Id))
+                PondiSendDocumentResponse sendDocumentResponse = _messageHandler.ProcessSendOutgoingDocumentResponse(responseRaw);
+                if (sendDocumentResponse?.Id == null || String.IsNullOrWhiteSpace(sendDocumentResponse.Id))
                 {
                     throw new FiscalizationException(new FiscalizationError("InvalidResponse",
                         "Servis nije vratio Electronic Document ID"));
                 }
 
-                response.DocumentIdentifier = messages.Id;
+                response.DocumentIdentifier = sendDocumentResponse.Id;
                 response.Success = true;
             }
             catch (FiscalizationException fiscalizationException) //handling of any message that was thrown from inside
