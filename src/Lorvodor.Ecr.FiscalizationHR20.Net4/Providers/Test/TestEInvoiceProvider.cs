@@ -207,7 +207,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
         {
             var documentIdentifier = request.DocumentIdentifier;
             var paidAmount = request.PaidAmount;
-            var buyerTaxNumber = ProviderSettings.Organization.GetFullTaxNumber();
+            var supplierTaxNumber = ProviderSettings.Organization.GetFullTaxNumber();
 
             lock (_lockObject)
             {
@@ -222,7 +222,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
                 var documentData = _documents[documentIdentifier];
 
                 // Proverava da li je ovo supplier koji označava plaćenost
-                if (documentData.SupplierId != buyerTaxNumber)
+                if (documentData.SupplierId != supplierTaxNumber)
                 {
                     response.Success = false;
                     response.Errors.Add(new FiscalizationError("Unauthorized", "Only the supplier can mark invoice as paid"));
