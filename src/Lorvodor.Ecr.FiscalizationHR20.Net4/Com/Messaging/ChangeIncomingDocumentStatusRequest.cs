@@ -120,10 +120,10 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Messaging
 
         /// <summary>
         /// Reason code for document status if present
-        /// Reason codes for DocumentStatus=2 (Accepted): 
+        /// Reason codes for DocumentStatus=3 (Approved): 
         /// "O1" - Approved
         /// "O9" - Approved, with comment
-        /// Reason codes for DocumentStatus=3 (Rejected): 
+        /// Reason codes for DocumentStatus=4 (Rejected): 
         /// "X1" - Incorrect
         /// "X9" - Other
         /// Reason code is not mandatory, but it is recommended to submit it inorder to follow tax authority logic
