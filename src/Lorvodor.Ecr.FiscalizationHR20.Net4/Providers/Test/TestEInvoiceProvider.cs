@@ -100,7 +100,7 @@ internal class TestEInvoiceProvider : FiscalizationProviderBase
         }
     }
 
-    #region E-Invoice metode (IMPLEMENTIRANE)
+    #region E-Invoice metode
 
     /// <summary>
     /// Dohvaća jedan upit iz vaše ulaznog pregledničnog okruženja (Inbox)
