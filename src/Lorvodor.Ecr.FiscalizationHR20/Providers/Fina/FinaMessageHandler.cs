@@ -36,7 +36,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
                     SupplierID = supplierTaxId,
-                    MessageType = "9999"
+                    MessageType = FinaMessageTypes.Echo
                 },
 
                 Data = new Contracts.Fina.SendB2BWebService.EchoMsgData
@@ -91,7 +91,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                     {
                         MessageID = Guid.NewGuid().ToString("N"),
                         BuyerID = supplierTaxId,
-                        MessageType = "9101"
+                        MessageType = FinaMessageTypes.GetB2BIncomingInvoiceList
                     },
 
                     Data = new Contracts.Fina.B2BWebService.GetB2BIncomingInvoiceListMsgData
@@ -121,7 +121,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                     {
                         MessageID = Guid.NewGuid().ToString("N"),
                         BuyerID = supplierTaxId,
-                        MessageType = "9101"
+                        MessageType = FinaMessageTypes.GetB2BIncomingInvoiceList
                     },
 
                     Data = new Contracts.Fina.B2BWebService.GetB2BIncomingInvoiceListMsgData
@@ -162,7 +162,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
                     BuyerID = supplierTaxId,
-                    MessageType = "9101"
+                    MessageType = FinaMessageTypes.GetB2BIncomingInvoiceList
                 },
                 
 
@@ -215,7 +215,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                     {
                         MessageID = Guid.NewGuid().ToString("N"),
                         SupplierID = supplierTaxId,
-                        MessageType = "9105"
+                        MessageType = FinaMessageTypes.GetB2BOutgoingInvoiceList
                     },
 
                     Data = new Contracts.Fina.B2BWebService.GetB2BOutgoingInvoiceListMsgData
@@ -240,7 +240,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                     {
                         MessageID = Guid.NewGuid().ToString("N"),
                         SupplierID = supplierTaxId,
-                        MessageType = "9105"
+                        MessageType = FinaMessageTypes.GetB2BOutgoingInvoiceList
                     },
 
                     Data = new Contracts.Fina.B2BWebService.GetB2BOutgoingInvoiceListMsgData
@@ -284,7 +284,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
                     SupplierID = supplierTaxId,
-                    MessageType = "9105"
+                    MessageType = FinaMessageTypes.GetB2BOutgoingInvoiceList
 
                     
                 },
@@ -316,7 +316,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
                     BuyerID = supplierTaxId,
-                    MessageType = "9103"
+                    MessageType = FinaMessageTypes.GetB2BIncomingInvoice
                 },
 
                 Data = new Contracts.Fina.B2BWebService.GetB2BIncomingInvoiceMsgData
@@ -350,7 +350,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
                     BuyerID = supplierTaxId,
-                    MessageType = "107"
+                    MessageType = FinaMessageTypes.ChangeB2BIncomingInvoiceStatus
                 },
 
                 Data = new Contracts.Fina.B2BWebService.ChangeB2BIncomingInvoiceStatusMsgData()
@@ -408,7 +408,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
                     SupplierID = supplierTaxId,
-                    MessageType = "9107"
+                    MessageType = FinaMessageTypes.GetB2BOutgoingInvoice
                 },
 
                 Data = new Contracts.Fina.B2BWebService.GetB2BOutgoingInvoiceMsgData
@@ -481,7 +481,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
             var xmlBytes = System.Text.Encoding.UTF8.GetBytes(signedXml);
 
             var messageId = Guid.NewGuid().ToString("N");
-            var messageType = "9001"; // Outbox document
+            var messageType = FinaMessageTypes.SendB2BOutgoingInvoice;
 
             var outerRequest = new Contracts.Fina.SendB2BWebService.SendB2BOutgoingInvoiceMsg
             {
@@ -974,7 +974,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
                     SupplierID = supplierTaxId,
-                    MessageType = "109"
+                    MessageType = FinaMessageTypes.ChangeB2BOutgoingInvoiceStatus
                 },
 
                 Data = new Contracts.Fina.B2BWebService.ChangeB2BOutgoingInvoiceStatusMsgData()
@@ -1106,7 +1106,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
                     SupplierID = normalizedSupplierId,
-                    MessageType = "9113"
+                    MessageType = FinaMessageTypes.SendB2BOutgoingInvoiceReporting
                 },
                 Data = new Contracts.Fina.SendB2BWebService.SendB2BOutgoingInvoiceReportingMsgData()
                 {
@@ -1152,7 +1152,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
                     SupplierID = supplierTaxId,
-                    MessageType = "9111"
+                    MessageType = FinaMessageTypes.GetB2BOutgoingInvoiceFiskStatus
                 },
 
                 Data = new Contracts.Fina.B2BWebService.GetB2BOutgoingInvoiceFiskStatusMsgData
@@ -1237,7 +1237,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
                     BuyerID = supplierTaxId,
-                    MessageType = "9109"
+                    MessageType = FinaMessageTypes.GetB2BIncomingInvoiceFiskStatus
                 },
 
                 Data = new Contracts.Fina.B2BWebService.GetB2BIncomingInvoiceFiskStatusMsgData
