@@ -1209,13 +1209,13 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 var fiscalStatus = invoice.FiskStatus;
                 var reportPaymentStatus = invoice.ReportPaymentStatus;
 
-                response.Fiscalization.Status = (Enums.FiscalizationStatusEnum)(fiscalStatus != null ? (fiscalStatus.Status ? 1 : -1) : 0);
+                response.Fiscalization.Status = fiscalStatus != null ? (fiscalStatus.Status ? Enums.FiscalizationStatusEnum.Successful : Enums.FiscalizationStatusEnum.Unsuccessful) : Enums.FiscalizationStatusEnum.None;
                 if (fiscalStatus != null)
                 {
                     response.Fiscalization.FiscalizationDate = fiscalStatus.StatusTimestamp;
                 }
 
-                response.PaymentReport.Status = (Enums.FiscalizationStatusEnum)(reportPaymentStatus != null ? (reportPaymentStatus.Status ? 1 : -1) : 0);
+                response.PaymentReport.Status = reportPaymentStatus != null ? (reportPaymentStatus.Status ? Enums.FiscalizationStatusEnum.Successful : Enums.FiscalizationStatusEnum.Unsuccessful) : Enums.FiscalizationStatusEnum.None;
                 if (reportPaymentStatus != null)
                 {
                     response.PaymentReport.FiscalizationDate = reportPaymentStatus.StatusTimestamp;
@@ -1294,13 +1294,13 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 var fiscalStatus = invoice.FiskStatus;
                 var rejectionReportStatus = invoice.ReportRejectionStatus;
 
-                response.Fiscalization.Status = (Enums.FiscalizationStatusEnum)(fiscalStatus != null ? (fiscalStatus.Status ? 1 : -1) : 0);
+                response.Fiscalization.Status = fiscalStatus != null ? (fiscalStatus.Status ? Enums.FiscalizationStatusEnum.Successful : Enums.FiscalizationStatusEnum.Unsuccessful) : Enums.FiscalizationStatusEnum.None;
                 if (fiscalStatus != null)
                 {
                     response.Fiscalization.FiscalizationDate = fiscalStatus.StatusTimestamp;
                 }
 
-                response.RejectionReport.Status = (Enums.FiscalizationStatusEnum)(rejectionReportStatus != null ? (rejectionReportStatus.Status ? 1 : -1) : 0);
+                response.RejectionReport.Status = rejectionReportStatus != null ? (rejectionReportStatus.Status ? Enums.FiscalizationStatusEnum.Successful : Enums.FiscalizationStatusEnum.Unsuccessful) : Enums.FiscalizationStatusEnum.None;
                 if (rejectionReportStatus != null)
                 {
                     response.RejectionReport.FiscalizationDate = rejectionReportStatus.StatusTimestamp;
