@@ -54,7 +54,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
 
         public Contracts.Fina.B2BWebService.GetB2BIncomingInvoiceListMsg BuildGetIncomingInvoiceListRequest(DateTime? from, DateTime? to, Enums.DocumentStatusEnum documentStatus, string documentIdentifier)
         {
-            var supplierTaxId = !string.IsNullOrEmpty(this._settings.Organization.TaxNumber)
+            var buyerTaxId = !string.IsNullOrEmpty(this._settings.Organization.TaxNumber)
                 ? $"{this._settings.Organization.TaxNumberPrefix}:{this._settings.Organization.TaxNumber}"
                 : null;
 
@@ -90,7 +90,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                     HeaderBuyer = new Contracts.Fina.B2BWebService.HeaderBuyerType
                     {
                         MessageID = Guid.NewGuid().ToString("N"),
-                        BuyerID = supplierTaxId,
+                        BuyerID = buyerTaxId,
                         MessageType = FinaMessageTypes.GetB2BIncomingInvoiceList
                     },
 
@@ -120,7 +120,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                     HeaderBuyer = new Contracts.Fina.B2BWebService.HeaderBuyerType
                     {
                         MessageID = Guid.NewGuid().ToString("N"),
-                        BuyerID = supplierTaxId,
+                        BuyerID = buyerTaxId,
                         MessageType = FinaMessageTypes.GetB2BIncomingInvoiceList
                     },
 
@@ -143,7 +143,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
         //B2BIncomingInvoiceList metoda pregleda elektroničkih dokumenata po ostalim kriterijima (tekstualni kriteriji)
         public Contracts.Fina.B2BWebService.GetB2BIncomingInvoiceListMsg BuildGetIncomingInvoiceListRequest(string invoiceNumber)
         {
-            var supplierTaxId = !string.IsNullOrEmpty(this._settings.Organization.TaxNumber)
+            var buyerTaxId = !string.IsNullOrEmpty(this._settings.Organization.TaxNumber)
                 ? $"{this._settings.Organization.TaxNumberPrefix}:{this._settings.Organization.TaxNumber}"
                 : null;
 
@@ -161,7 +161,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 HeaderBuyer = new Contracts.Fina.B2BWebService.HeaderBuyerType
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
-                    BuyerID = supplierTaxId,
+                    BuyerID = buyerTaxId,
                     MessageType = FinaMessageTypes.GetB2BIncomingInvoiceList
                 },
                 
@@ -306,7 +306,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
 
         public Contracts.Fina.B2BWebService.GetB2BIncomingInvoiceMsg BuildIncomingDocumentRequest(string documentIdentifier)
         {
-            var supplierTaxId = !string.IsNullOrEmpty(this._settings.Organization.TaxNumber)
+            var buyerTaxId = !string.IsNullOrEmpty(this._settings.Organization.TaxNumber)
                 ? $"{this._settings.Organization.TaxNumberPrefix}:{this._settings.Organization.TaxNumber}"
                 : null;
 
@@ -315,7 +315,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 HeaderBuyer = new Contracts.Fina.B2BWebService.HeaderBuyerType
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
-                    BuyerID = supplierTaxId,
+                    BuyerID = buyerTaxId,
                     MessageType = FinaMessageTypes.GetB2BIncomingInvoice
                 },
 
@@ -333,7 +333,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
 
         public Contracts.Fina.B2BWebService.ChangeB2BIncomingInvoiceStatusMsg BuildChangeIncomingDocumentStatusRequest(Messaging.ChangeIncomingDocumentStatusRequest request)
         {
-            var supplierTaxId = !string.IsNullOrEmpty(this._settings.Organization.TaxNumber)
+            var buyerTaxId = !string.IsNullOrEmpty(this._settings.Organization.TaxNumber)
                 ? $"{this._settings.Organization.TaxNumberPrefix}:{this._settings.Organization.TaxNumber}"
                 : null;
 
@@ -349,7 +349,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 HeaderBuyer = new Contracts.Fina.B2BWebService.HeaderBuyerType
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
-                    BuyerID = supplierTaxId,
+                    BuyerID = buyerTaxId,
                     MessageType = FinaMessageTypes.ChangeB2BIncomingInvoiceStatus
                 },
 
@@ -920,14 +920,14 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
 
         public void ProcessEchoResponse(string echoResponse)
         {
-            var echoRespnose = Helpers.Xml.XmlHelper.DeserializeSoapBody<Contracts.Fina.SendB2BWebService.EchoAckMsg>(echoResponse);
-            if (echoRespnose == null)
+            var echoAck = Helpers.Xml.XmlHelper.DeserializeSoapBody<Contracts.Fina.SendB2BWebService.EchoAckMsg>(echoResponse);
+            if (echoAck == null)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EchoResponseEmpty", "Echo odgovor je prazan"));
             }
-            if (echoRespnose.MessageAck.AckStatus != Contracts.Fina.SendB2BWebService.AckStatusType.ACCEPTED)
+            if (echoAck.MessageAck.AckStatus != Contracts.Fina.SendB2BWebService.AckStatusType.ACCEPTED)
             {
-                throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EchoNotAccepted", $"Echo zahtjev nije prihvaćen. Greška: {echoRespnose.MessageAck.AckStatusText}"));
+                throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EchoNotAccepted", $"Echo zahtjev nije prihvaćen. Greška: {echoAck.MessageAck.AckStatusText}"));
             }
         }
 
@@ -1167,18 +1167,18 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
 
         public Messaging.GetOutgoingDocumentFiskStatusResponse ProcessGetOutgoingDocumentFiscalizationStatus(Messaging.GetOutgoingDocumentFiskStatusResponse response, string finaResponse, Contracts.Fina.B2BWebService.GetB2BOutgoingInvoiceFiskStatusMsg request)
         {
-            var sendOutgoingInvoiceFiskStatus = Helpers.Xml.XmlHelper.DeserializeSoapBody<Contracts.Fina.B2BWebService.GetB2BOutgoingInvoiceFiskStatusAckMsg>(finaResponse);
-            if (sendOutgoingInvoiceFiskStatus == null)
+            var outgoingInvoiceFiskStatus = Helpers.Xml.XmlHelper.DeserializeSoapBody<Contracts.Fina.B2BWebService.GetB2BOutgoingInvoiceFiskStatusAckMsg>(finaResponse);
+            if (outgoingInvoiceFiskStatus == null)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EmptyResponse", "Odgovor od providera nije moguće obraditi"));
             }
 
-            if (sendOutgoingInvoiceFiskStatus.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
+            if (outgoingInvoiceFiskStatus.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
             {
-                throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("NotAccepted", $"Zahtjev nije prihvaćen. Oznaka: {sendOutgoingInvoiceFiskStatus.MessageAck.AckStatusCode}, Opis greške: {sendOutgoingInvoiceFiskStatus.MessageAck.AckStatusText}"));
+                throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("NotAccepted", $"Zahtjev nije prihvaćen. Oznaka: {outgoingInvoiceFiskStatus.MessageAck.AckStatusCode}, Opis greške: {outgoingInvoiceFiskStatus.MessageAck.AckStatusText}"));
             }
 
-            var item = sendOutgoingInvoiceFiskStatus.Item;
+            var item = outgoingInvoiceFiskStatus.Item;
 
             if (item is Contracts.Fina.B2BWebService.ErrorType)
             {
@@ -1227,7 +1227,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
 
         public Contracts.Fina.B2BWebService.GetB2BIncomingInvoiceFiskStatusMsg BuildGetIncomingDocumentFiscalizationStatusRequest(string documentIdentifier)
         {
-            var supplierTaxId = !string.IsNullOrEmpty(this._settings.Organization.TaxNumber)
+            var buyerTaxId = !string.IsNullOrEmpty(this._settings.Organization.TaxNumber)
                 ? $"{this._settings.Organization.TaxNumberPrefix}:{this._settings.Organization.TaxNumber}"
                 : null;
 
@@ -1236,7 +1236,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
                 HeaderBuyer = new Contracts.Fina.B2BWebService.HeaderBuyerType
                 {
                     MessageID = Guid.NewGuid().ToString("N"),
-                    BuyerID = supplierTaxId,
+                    BuyerID = buyerTaxId,
                     MessageType = FinaMessageTypes.GetB2BIncomingInvoiceFiskStatus
                 },
 
@@ -1252,18 +1252,18 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
 
         public Messaging.GetIncomingDocumentFiskStatusResponse ProcessGetIncomingDocumentFiscalizationStatus(Messaging.GetIncomingDocumentFiskStatusResponse response, string finaResponse, Contracts.Fina.B2BWebService.GetB2BIncomingInvoiceFiskStatusMsg request)
         {
-            var sendOutgoingInvoiceFiskStatus = Helpers.Xml.XmlHelper.DeserializeSoapBody<Contracts.Fina.B2BWebService.GetB2BIncomingInvoiceFiskStatusAckMsg>(finaResponse);
-            if (sendOutgoingInvoiceFiskStatus == null)
+            var incomingInvoiceFiskStatus = Helpers.Xml.XmlHelper.DeserializeSoapBody<Contracts.Fina.B2BWebService.GetB2BIncomingInvoiceFiskStatusAckMsg>(finaResponse);
+            if (incomingInvoiceFiskStatus == null)
             {
                 throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("EmptyResponse", "Odgovor od providera nije moguće obraditi"));
             }
 
-            if (sendOutgoingInvoiceFiskStatus.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
+            if (incomingInvoiceFiskStatus.MessageAck.AckStatus != Contracts.Fina.B2BWebService.AckStatusType.ACCEPTED)
             {
-                throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("NotAccepted", $"Zahtjev nije prihvaćen. Oznaka: {sendOutgoingInvoiceFiskStatus.MessageAck.AckStatusCode}, Opis greške: {sendOutgoingInvoiceFiskStatus.MessageAck.AckStatusText}"));
+                throw new Exceptions.FiscalizationException(new Messaging.FiscalizationError("NotAccepted", $"Zahtjev nije prihvaćen. Oznaka: {incomingInvoiceFiskStatus.MessageAck.AckStatusCode}, Opis greške: {incomingInvoiceFiskStatus.MessageAck.AckStatusText}"));
             }
 
-            var item = sendOutgoingInvoiceFiskStatus.Item;
+            var item = incomingInvoiceFiskStatus.Item;
 
             if (item is Contracts.Fina.B2BWebService.ErrorType)
             {
