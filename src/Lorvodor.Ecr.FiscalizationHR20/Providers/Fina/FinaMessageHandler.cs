@@ -340,8 +340,6 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
             var documentIdentifier = request.DocumentIdentifier;
             var updatedDocumentStatus = request.UpdatedDocumentStatus;
             var note = request.Note;
-            var partialAmount = request.PartialAmount;
-            var messageCurrency = request.DocumentCurrencyCode;
             var reasonCode = request.ReasonCode;
 
             var innerRequest = new Contracts.Fina.B2BWebService.ChangeB2BIncomingInvoiceStatusMsg()
@@ -656,14 +654,12 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.Fina
 
                     var ublInvoice = new CoreModels.Documents.ElectronicDocument(invoiceDocument, true);
 
-                    var originalXml = invoiceDocument;
-
                     var documentResult = new FinaModels.IncomingDocumentResult()
                     {
                         Document = ublInvoice,
                         DocumentIdentifier = invoice.InvoiceID,
                         DocumentStatus = Map(invoice.InvoiceStatus.StatusCode),
-                        OriginalXmlDocument = originalXml
+                        OriginalXmlDocument = invoiceDocument
                     };
 
                     return documentResult;
