@@ -443,7 +443,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.EPoslovanje
                     return;
                 }
 
-                var fiscalizationRequests = eReportingRequests.Where(x => x.Type == 2);
+                var fiscalizationRequests = eReportingRequests.Where(x => x.Type == EPoslovanjeFiskMessageType.IncomingInvoiceFiscalization);
                 if (fiscalizationRequests != null && fiscalizationRequests.Any())
                 {
                     var fiscalizationRequestSuccess = fiscalizationRequests.LastOrDefault(x => x.Success == true);
@@ -467,7 +467,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.EPoslovanje
                     }
                 }
 
-                var rejectionRequests = eReportingRequests.Where(x => x.Type == 4);
+                var rejectionRequests = eReportingRequests.Where(x => x.Type == EPoslovanjeFiskMessageType.IncomingInvoiceRejectionReporting);
                 if (rejectionRequests != null && rejectionRequests.Any())
                 {
                     var rejectionRequestSuccess = rejectionRequests.LastOrDefault(x => x.Success == true);
@@ -520,7 +520,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.EPoslovanje
                     return;
                 }
 
-                var fiscalizationRequests = eReportingRequests.Where(x => x.Type == 1);
+                var fiscalizationRequests = eReportingRequests.Where(x => x.Type == EPoslovanjeFiskMessageType.OutgoingInvoiceFiscalization);
                 if (fiscalizationRequests != null && fiscalizationRequests.Any())
                 {
                     var fiscalizationRequestSuccess = fiscalizationRequests.LastOrDefault(x => x.Success == true);
@@ -544,7 +544,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.EPoslovanje
                     }
                 }
 
-                var paymentReportRequests = eReportingRequests.Where(x => x.Type == 4);
+                var paymentReportRequests = eReportingRequests.Where(x => x.Type == EPoslovanjeFiskMessageType.OutgoingInvoicePaymentReporting);
                 if (paymentReportRequests != null && paymentReportRequests.Any())
                 {
                     var paymentReportSuccess = paymentReportRequests.LastOrDefault(x => x.Success == true);
@@ -568,7 +568,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.EPoslovanje
                     }
                 }
 
-                var deliveryReportRequests = eReportingRequests.Where(x => x.Type == 3);
+                var deliveryReportRequests = eReportingRequests.Where(x => x.Type == EPoslovanjeFiskMessageType.OutgoingInvoiceDeliveryReporting);
                 if (deliveryReportRequests != null && deliveryReportRequests.Any())
                 {
                     var deliveryReportSuccess = deliveryReportRequests.LastOrDefault(x => x.Success == true);
