@@ -353,8 +353,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.EPoslovanje
         {
             try
             {
-                var response = JsonConvert.DeserializeObject<PondiSendDocumentResponse>(jsonResponse);
-                return response;
+                return JsonConvert.DeserializeObject<PondiSendDocumentResponse>(jsonResponse);
             }
             catch (Exception ex)
             {
@@ -654,9 +653,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.EPoslovanje
                     throw new FiscalizationException(new FiscalizationError("EmptyResponse", "Nije pronađena vizualizacija na servisu"));
                 }
 
-                var visualizationContent = Convert.FromBase64String(visualizationResponse.Pdf);
-
-                response.Visualization = visualizationContent;
+                response.Visualization = Convert.FromBase64String(visualizationResponse.Pdf);
                 response.VisualizationMimeType = "application/pdf";
             }
             catch (JsonSerializationException ex)
