@@ -380,11 +380,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                 CompanyBu = _settings.Organization.AdditionalTaxNumber,
                 File = xml
             };
-            var json = JsonConvert.SerializeObject(
+            return JsonConvert.SerializeObject(
                     merRequest,
                     Formatting.None);
-
-            return json;
         }
 
         public MerSendDocumentResponse ProcessSendOutgoingDocumentResponse(string jsonResult)
@@ -429,11 +427,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                 ElectronicId = elId
             };
 
-            var json = JsonConvert.SerializeObject(
+            return JsonConvert.SerializeObject(
                 merRequest,
                 Formatting.None);
-
-            return json;
         }
 
         public string BuildElectronicDocumentRequest(GetIncomingDocumentRequest request)
@@ -452,11 +448,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                 ElectronicId = elId
             };
 
-            var json = JsonConvert.SerializeObject(
+            return JsonConvert.SerializeObject(
                 merRequest,
                 Formatting.None);
-
-            return json;
         }
 
         public string BuildQueryInboxRequest(QueryInboxRequest request)
@@ -716,11 +710,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                 PaymentMethod = request.PaymentMethod
             };
 
-            var json = JsonConvert.SerializeObject(
+            return JsonConvert.SerializeObject(
                 merRequest,
                 Formatting.None);
-
-            return json;
         }
 
         public MerMarkAsPaidResponse ProcessMarkAsPaidResponse(string jsonResult)
@@ -787,11 +779,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                 RejectReason = request.ReasonCode
             };
 
-            var json = JsonConvert.SerializeObject(
+            return JsonConvert.SerializeObject(
                 merRequest,
                 Formatting.None);
-
-            return json;
         }
 
         public MerUpdateDokumentProcessStatusResponse ProcessChangeIncomingDocumentStatus(string jsonResult)
@@ -831,11 +821,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                 RejectionReasonDescription = request.Note
             };
 
-            var json = JsonConvert.SerializeObject(
+            return JsonConvert.SerializeObject(
                 merRequest,
                 Formatting.None);
-
-            return json;
         }
 
         public MerRejectDocumentResponse ProcessRejectDocumentResponse(string jsonResult)
@@ -872,11 +860,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                 CompanyBu = _settings.Organization.AdditionalTaxNumber
             };
 
-            var json = JsonConvert.SerializeObject(
+            return JsonConvert.SerializeObject(
                 merRequest,
                 Formatting.None);
-
-            return json;
         }
 
         public MerNotifyImportResponse ProcessNotifyImportResponse(string jsonResult)
@@ -914,11 +900,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                 IdentifierValue = request.VatNumber
             };
 
-            var json = JsonConvert.SerializeObject(
+            return JsonConvert.SerializeObject(
                 merRequest,
                 Formatting.None);
-
-            return json;
         }
 
         public MerCheckIdentifierResponse ProcessCheckIdentifierResponse(string jsonResult)
@@ -955,11 +939,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                 SoftwareId = _settings.SoftwareId
             };
 
-            var json = JsonConvert.SerializeObject(
+            return JsonConvert.SerializeObject(
                 merRequest,
                 Formatting.None);
-
-            return json;
         }
 
         public List<MerFiscalizationQueryResponseItem> ProcessGetIncomingDocumentStatusResponse(string jsonResult)
@@ -996,11 +978,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                 ElectronicId = request.DocumentIdentifier
             };
 
-            var json = JsonConvert.SerializeObject(
+            return JsonConvert.SerializeObject(
                 merRequest,
                 Formatting.None);
-
-            return json;
         }
 
         public List<MerFiscalizationQueryResponseItem> ProcessGetOutcomingDocumentStatusResponse(string jsonResult)
