@@ -340,7 +340,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
 
         public Dictionary<string, string> BuildFetchDocumentStatusesRequest(FetchDocumentStatusesRequest request)
         {
-            var response = new Dictionary<string, string>();
+            var requests = new Dictionary<string, string>();
             foreach (var documentIdentifier in request.DocumentIdentifiers)
             {
                 if (!int.TryParse(documentIdentifier, out int elId))
@@ -362,10 +362,10 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                     merRequest,
                     Formatting.None);
 
-                response.Add(documentIdentifier, json);
+                requests.Add(documentIdentifier, json);
             }
 
-            return response;
+            return requests;
         }
 
         public string BuildSendOutgoingDocumentRequest(SendOutgoingDocumentRequest request)
@@ -1178,24 +1178,24 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
 
             if (merIncomingResponse != null && merIncomingResponse.Messages != null && merIncomingResponse.Messages.Any())
             {
-                var statusResponse = merIncomingResponse.Messages.Where(m => m.MessageType == (int)Messaging.Enums.ElectronicInvoiceMessageTypeEnum.Status);
-                var statusResponseSuccess = statusResponse.FirstOrDefault(m => m.Status == (int)Messaging.Enums.ElectronicInvoiceMessageResponseStatusEnum.Ok);
+                var statusMessages = merIncomingResponse.Messages.Where(m => m.MessageType == (int)Messaging.Enums.ElectronicInvoiceMessageTypeEnum.Status);
+                var statusSuccess = statusMessages.FirstOrDefault(m => m.Status == (int)Messaging.Enums.ElectronicInvoiceMessageResponseStatusEnum.Ok);
 
-                if (statusResponseSuccess != null)
+                if (statusSuccess != null)
                 {
                     response.RejectionReport.Status = Enums.FiscalizationStatusEnum.Successful;
-                    response.RejectionReport.FiscalizationDate = statusResponseSuccess.DateOfFiscalization;
-                    response.RejectionReport.ErrorCode = statusResponseSuccess.ErrorCode;
-                    response.RejectionReport.ErrorDescription = statusResponseSuccess.ErrorCodeDescription;
+                    response.RejectionReport.FiscalizationDate = statusSuccess.DateOfFiscalization;
+                    response.RejectionReport.ErrorCode = statusSuccess.ErrorCode;
+                    response.RejectionReport.ErrorDescription = statusSuccess.ErrorCodeDescription;
                 }
-                else if (statusResponse != null && statusResponse.Any())
+                else if (statusMessages != null && statusMessages.Any())
                 {
-                    var statusResponseMsg = statusResponse.OrderByDescending(m => m.DateOfFiscalization).First();
-                    if (statusResponseMsg.Status == (int)Messaging.Enums.ElectronicInvoiceMessageResponseStatusEnum.Error)
+                    var statusMsg = statusMessages.OrderByDescending(m => m.DateOfFiscalization).First();
+                    if (statusMsg.Status == (int)Messaging.Enums.ElectronicInvoiceMessageResponseStatusEnum.Error)
                     {
                         response.RejectionReport.Status = Enums.FiscalizationStatusEnum.Unsuccessful;
                     }
-                    else if (statusResponseMsg.Status == (int)Messaging.Enums.ElectronicInvoiceMessageResponseStatusEnum.Processing)
+                    else if (statusMsg.Status == (int)Messaging.Enums.ElectronicInvoiceMessageResponseStatusEnum.Processing)
                     {
                         response.RejectionReport.Status = Enums.FiscalizationStatusEnum.Waiting;
                     }
@@ -1203,9 +1203,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.MojEracun
                     {
                         response.RejectionReport.Status = Enums.FiscalizationStatusEnum.Unsuccessful;
                     }
-                    response.RejectionReport.FiscalizationDate = statusResponseMsg.DateOfFiscalization;
-                    response.RejectionReport.ErrorCode = statusResponseMsg.ErrorCode;
-                    response.RejectionReport.ErrorDescription = statusResponseMsg.ErrorCodeDescription;
+                    response.RejectionReport.FiscalizationDate = statusMsg.DateOfFiscalization;
+                    response.RejectionReport.ErrorCode = statusMsg.ErrorCode;
+                    response.RejectionReport.ErrorDescription = statusMsg.ErrorCodeDescription;
                 }
             }
             else
