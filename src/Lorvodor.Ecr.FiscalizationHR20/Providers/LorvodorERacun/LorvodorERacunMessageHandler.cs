@@ -318,9 +318,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.LorvodorERacun
 
         public string BuildRejectDocumentRequest(ChangeIncomingDocumentStatusRequest request)
         {
-            var senderTaxNumber = RemoveHrVatPrefix(_settings.Organization.TaxNumber);
-            var receiverTaxNumber = RemoveHrVatPrefix(request.SupplierTaxNumber);
-            var buyerVatNumber = RemoveHrVatPrefix(request.BuyerTaxNumber);
+            var organizationTaxNumber = RemoveHrVatPrefix(_settings.Organization.TaxNumber);
+            var supplierTaxNumber = RemoveHrVatPrefix(request.SupplierTaxNumber);
             var rejectionDate = request.StatusChangeDate;
             if (rejectionDate == DateTime.MinValue) rejectionDate = DateTime.Now;
             var requestObj = new MelmeriaRejectDocumentRequest
@@ -329,8 +328,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.LorvodorERacun
                 RejectionReason = request.Note, //should not be empty
                 RejectionReasonCode = request.ReasonCode, //should not be empty
                 DocumentNumber = request.DocumentNumber,
-                SenderVatNumber = receiverTaxNumber,
-                ReceiverVatNumber = senderTaxNumber,
+                SenderVatNumber = supplierTaxNumber,
+                ReceiverVatNumber = organizationTaxNumber,
                 IssueDate = request.DocumentIssueDate.ToIso8601String(),
                 RejectionDate = rejectionDate.ToIso8601String()
             };
@@ -340,7 +339,6 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Providers.LorvodorERacun
         public string BuildMarkPaidRequest(MarkInvoiceAsPaidRequest request)
         {
             var senderTaxNumber = RemoveHrVatPrefix(_settings.Organization.TaxNumber);
-            var receiverTaxNumber = RemoveHrVatPrefix(request.SupplierTaxNumber);
             var buyerVatNumber = RemoveHrVatPrefix(request.BuyerTaxNumber);
             var requestObj = new MelmeriaMarkPaidRequest
             {
