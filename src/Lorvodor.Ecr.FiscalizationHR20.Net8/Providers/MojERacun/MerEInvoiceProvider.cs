@@ -16,7 +16,6 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.MojERacun
     internal class MerEInvoiceProvider : FiscalizationProviderBase
     {
         private readonly FiscalizationHttpClient _customHttpClient;
-        private readonly FiscalizationProviderSettings _settings;
         private readonly MojERacunMessageHandler _messageHandler;
         
         private readonly string _apiBaseUrl;
@@ -1011,9 +1010,9 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.MojERacun
         }
 
 		/// <summary>
-		/// Vraca visualisation dokumentaator-a temeljem dostavljenog unique id-ja i vrste soft-ware-a
+		/// Vraća vizualizaciju dokumenta temeljem dostavljenog id-ja i smjera dokumenta
 		/// </summary>
-		public override Messaging.GetDocumentVisualizationResponse GetDocumentVisualization(Messaging.GetDocumentVisualizationRequest request)
+		public override GetDocumentVisualizationResponse GetDocumentVisualization(GetDocumentVisualizationRequest request)
         {
 			var response = new GetDocumentVisualizationResponse();
 
