@@ -706,21 +706,21 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                 // Check if outbound or inbound
                 if (request.DocumentDirection == DocumentDirectionEnum.Outgoing)
                 {
-                    var message = _messageHandler.BuildGetOutgoingInvoiceListRequest(
+                    var requestMessage = _messageHandler.BuildGetOutgoingInvoiceListRequest(
                             request.DocumentIssueDate,
                             request.DocumentIssueDate.AddDays(1).AddTicks(-1),
                             DocumentStatusEnum.Undefined,
                             null
                     );
 
-                    var requestMessage = XmlHelper.SignXmlAndBuildEnvelope<GetB2BOutgoingInvoiceListMsg>(message, ProviderSettings.Authentication.Certificate);
-                    response.ProviderRawRequest = requestMessage;
+                    var signedEnvelope = XmlHelper.SignXmlAndBuildEnvelope<GetB2BOutgoingInvoiceListMsg>(requestMessage, ProviderSettings.Authentication.Certificate);
+                    response.ProviderRawRequest = signedEnvelope;
 
                     _httpClient.ClearDefaultRequestHeaders();
                     _httpClient.SetAcceptHeader("text/xml");
                     _httpClient.AddDefaultHeader("SOAPAction", "\"http://fina.hr/eracun/b2b/GetB2BOutgoingInvoiceList\"");
 
-                    var content = new StringContent(requestMessage, Encoding.UTF8, "text/xml");
+                    var content = new StringContent(signedEnvelope, Encoding.UTF8, "text/xml");
 
                     var httpResponse = _httpClient.Post(_wsBaseReceiveUrl, content).GetAwaiter().GetResult();
 
@@ -754,21 +754,21 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                 }
                 else
                 {
-                    var message = _messageHandler.BuildGetIncomingInvoiceListRequest(
+                    var requestMessage = _messageHandler.BuildGetIncomingInvoiceListRequest(
                             request.DocumentIssueDate,
                             request.DocumentIssueDate.AddDays(1).AddTicks(-1),
                             DocumentStatusEnum.Undefined,
                             null
                     );
 
-                    var requestMessage = XmlHelper.SignXmlAndBuildEnvelope<GetB2BIncomingInvoiceListMsg>(message, ProviderSettings.Authentication.Certificate);
-                    response.ProviderRawRequest = requestMessage;
+                    var signedEnvelope = XmlHelper.SignXmlAndBuildEnvelope<GetB2BIncomingInvoiceListMsg>(requestMessage, ProviderSettings.Authentication.Certificate);
+                    response.ProviderRawRequest = signedEnvelope;
 
                     _httpClient.ClearDefaultRequestHeaders();
                     _httpClient.SetAcceptHeader("text/xml");
                     _httpClient.AddDefaultHeader("SOAPAction", "\"http://fina.hr/eracun/b2b/GetB2BIncomingInvoiceList\"");
 
-                    var content = new StringContent(requestMessage, Encoding.UTF8, "text/xml");
+                    var content = new StringContent(signedEnvelope, Encoding.UTF8, "text/xml");
 
                     var httpResponse = _httpClient.Post(_wsBaseReceiveUrl, content).GetAwaiter().GetResult();
 
@@ -783,12 +783,12 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                     var rawResponse = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                     response.ProviderRawResponse = rawResponse;
 
-                    var inputDocuments = _messageHandler.ProcessGetInboundInvoiceListResponse(rawResponse, null);
+                    var incomingDocuments = _messageHandler.ProcessGetInboundInvoiceListResponse(rawResponse, null);
 
                     // Filter documents by DocumentId, issue year and SupplierId (no sorting)
-                    if (inputDocuments != null && inputDocuments.Any())
+                    if (incomingDocuments != null && incomingDocuments.Any())
                     {
-                        response.ElectronicIds = inputDocuments
+                        response.ElectronicIds = incomingDocuments
                             .Where(d => string.Equals(d.SupplierDocumentId, request.DocumentId, StringComparison.OrdinalIgnoreCase))
                             .Where(d => d.DocumentIssueDate.HasValue && d.DocumentIssueDate.Value.Year == request.DocumentIssueDate.Year)
                             .Where(d => string.IsNullOrEmpty(request.SupplierVatNumber) || d.SupplierId.Contains(request.SupplierVatNumber))
