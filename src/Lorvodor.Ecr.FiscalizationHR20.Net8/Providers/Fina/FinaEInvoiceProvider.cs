@@ -5,7 +5,6 @@ using Lorvodor.Ecr.FiscalizationHR20.Helpers.Xml;
 using Lorvodor.Ecr.FiscalizationHR20.Messaging;
 using Lorvodor.Ecr.FiscalizationHR20.Models;
 using Lorvodor.Ecr.FiscalizationHR20.Net8.Helpers;
-using Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina;
 using Lorvodor.Ecr.FiscalizationHR20.Providers.Fina;
 using Lorvodor.Ecr.FiscalizationHR20.Providers;
 using System;
@@ -58,7 +57,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
             try
             {
                 var requestMessage = _messageHandler.BuildEchoRequest();
-                var signedEnvelope = XmlHelper.SignXmlAndBuildEnvelope<Lorvodor.Ecr.FiscalizationHR20.Contracts.Fina.SendB2BWebService.EchoMsg>(requestMessage, ProviderSettings.Authentication.Certificate);
+                var signedEnvelope = XmlHelper.SignXmlAndBuildEnvelope<EchoMsg>(requestMessage, ProviderSettings.Authentication.Certificate);
 
                 response.ProviderRawRequest = signedEnvelope;
 
@@ -300,8 +299,6 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.Fina
                 response.ProviderRawResponse = rawResponse;
 
                 _messageHandler.ProcessChangeOutgoingInvoiceStatusResponse(rawResponse);
-
-                response.Success = true;
 
                 response.Success = true;
             }
