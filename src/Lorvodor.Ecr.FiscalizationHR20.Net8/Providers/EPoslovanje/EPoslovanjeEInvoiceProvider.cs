@@ -75,17 +75,17 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
             var httpResponse = _httpClient.Get(new Uri(_apiBaseUrl + "/api/v2/ping"), headers).GetAwaiter().GetResult();
             if (httpResponse.IsSuccessStatusCode)
             {
-                var responseXml = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                response.ProviderRawResponse = responseXml;
+                var responseJson = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                response.ProviderRawResponse = responseJson;
 
             }
             else
             {
-                var responseXml = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                response.ProviderRawResponse = responseXml;
+                var responseJson = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                response.ProviderRawResponse = responseJson;
 
                 throw new FiscalizationException(new FiscalizationError("HttpRequestFailed",
-                    $"HTTP request failed with status code {httpResponse.StatusCode}. Response: {responseXml}"));
+                    $"HTTP request failed with status code {httpResponse.StatusCode}. Response: {responseJson}"));
             }
 
             response.Success = true;
@@ -133,11 +133,11 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
             }
             else
             {
-                var responseXml = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                response.ProviderRawResponse = responseXml;
+                var responseJson = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                response.ProviderRawResponse = responseJson;
 
                 throw new FiscalizationException(new FiscalizationError("HttpRequestFailed",
-                    $"HTTP request failed with status code {httpResponse.StatusCode}. Response: {responseXml}"));
+                    $"HTTP request failed with status code {httpResponse.StatusCode}. Response: {responseJson}"));
             }
 
             response.Success = true;
@@ -360,7 +360,7 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
                     DateTo = issueDate.Date.AddDays(1)
                 };
 
-                var queryInboxResponse = this.QueryInbox(queryInboxRequest);
+                var queryInboxResponse = QueryInbox(queryInboxRequest);
                 response.ProviderRawRequest = queryInboxResponse.ProviderRawRequest;
                 response.ProviderRawResponse = queryInboxResponse.ProviderRawResponse;
 
@@ -395,7 +395,7 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
                         DateTo = issueDate.Date.AddDays(1)
                     };
 
-                    var fallbackResponse = this.QueryInbox(fallbackRequest);
+                    var fallbackResponse = QueryInbox(fallbackRequest);
                     response.ProviderRawRequest = fallbackResponse.ProviderRawRequest;
                     response.ProviderRawResponse = fallbackResponse.ProviderRawResponse;
 
@@ -470,14 +470,14 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
             
             if (httpResponse.IsSuccessStatusCode)
             {
-                var responseXml = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                response.ProviderRawResponse = responseXml;
+                var responseJson = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                response.ProviderRawResponse = responseJson;
 
-                if (responseXml == null)
+                if (responseJson == null)
                 {
                     throw new FiscalizationException(new FiscalizationError("InvalidResponse", "Servis nije vratio XML"));
                 }
-                var invoiceXml = _messageHandler.ProcessGetDocumentResponse(responseXml);
+                var invoiceXml = _messageHandler.ProcessGetDocumentResponse(responseJson);
                 var document = new ElectronicDocument(invoiceXml,false);
                 
                 response.OriginalXmlDocument = invoiceXml;
@@ -584,15 +584,15 @@ internal class EPoslovanjeEInvoiceProvider : FiscalizationProviderBase
             
             if (httpResponse.IsSuccessStatusCode)
             {
-                var responseXml = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                response.ProviderRawResponse = responseXml;
+                var responseJson = httpResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                response.ProviderRawResponse = responseJson;
 
-                if (responseXml == null)
+                if (responseJson == null)
                 {
                     throw new FiscalizationException(new FiscalizationError("InvalidResponse", "Servis nije vratio XML"));
                 }
 
-                var invoiceXml = _messageHandler.ProcessGetDocumentResponse(responseXml);
+                var invoiceXml = _messageHandler.ProcessGetDocumentResponse(responseJson);
                 var document = new ElectronicDocument(invoiceXml,false);
                 
                 response.OriginalXmlDocument = invoiceXml;
