@@ -494,7 +494,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.LorvodorERacun
 
                     response.ProviderRawResponse = responseContent;
 
-                    var rejectResponse = _messageHandler.ProcessRejectDocumentResponse(responseContent);
+                    _messageHandler.ProcessRejectDocumentResponse(responseContent);
 
                     response.DocumentIdentifier = request.DocumentIdentifier;
                 }
@@ -550,7 +550,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.LorvodorERacun
 
                     response.ProviderRawResponse = responseContent;
 
-                    var createResponse = _messageHandler.ProcessMarkPaidResponse(responseContent);
+                    _messageHandler.ProcessMarkPaidResponse(responseContent);
 
                     response.DocumentIdentifier = request.DocumentIdentifier;
                 }
@@ -971,7 +971,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.LorvodorERacun
 
                 StringContent bodyContent = new StringContent(rawRequestContent, Encoding.UTF8, "application/json");
 
-                var httpResponse = _httpClient.Post(new Uri($"{_apiBaseUrl}/documents/getByNumber?pageNumber={1}&pageSize={1000}&sortDirection=desc&sortBy=created"), bodyContent, headers.ToList())
+                var httpResponse = _httpClient.Post(new Uri($"{_apiBaseUrl}/documents/getByNumber?pageNumber=1&pageSize=1000&sortDirection=desc&sortBy=created"), bodyContent, headers.ToList())
                     .GetAwaiter().GetResult();
 
                 if (httpResponse.IsSuccessStatusCode)
@@ -1234,8 +1234,8 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net8.Providers.LorvodorERacun
                     if (responseBytes == null || responseBytes.Length == 0)
                         throw new FiscalizationException(new FiscalizationError("GetDocumentVisualizationFailed", "API returned empty document"));
 
-                    var fileSizeCalculation = (double)responseBytes.Length / (1024 * 1024);
-                    response.ProviderRawResponse = $"API returned PDF file, size: {fileSizeCalculation:0.00} MB ";
+                    var fileSizeInMegabytes = (double)responseBytes.Length / (1024 * 1024);
+                    response.ProviderRawResponse = $"API returned PDF file, size: {fileSizeInMegabytes:0.00} MB ";
 
                     response.Visualization = responseBytes;
                     response.VisualizationMimeType = "application/pdf";
