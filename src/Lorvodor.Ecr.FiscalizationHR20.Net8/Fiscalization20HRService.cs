@@ -18,7 +18,7 @@ public class Fiscalization20HRService : IFiscalization20HRService
 
     public Fiscalization20HRService(HttpClient httpClient, int timeoutSeconds = 30)
     {
-        this._httpClient = new FiscalizationHttpClient(httpClient, timeoutSeconds);
+        _httpClient = new FiscalizationHttpClient(httpClient, timeoutSeconds);
     }
 
     public ChangeIncomingDocumentStatusResponse ChangeIncomingDocumentStatus(ChangeIncomingDocumentStatusRequest request)
@@ -218,6 +218,6 @@ internal static class FiscalizationProviderFactory
         FiscalizationProviderType.LorvodorERacun => new LorvodorEInvoiceProvider(httpClient, settings),
         FiscalizationProviderType.EPoslovanje => new EPoslovanjeEInvoiceProvider(httpClient, settings),
         FiscalizationProviderType.Test => new TestEInvoiceProvider(settings),
-        _ => throw new NotSupportedException($"The provider type '{settings.ProviderType.ToString()}' is not supported.")
+        _ => throw new NotSupportedException($"The provider type '{settings.ProviderType}' is not supported.")
     };
 }
