@@ -12,7 +12,7 @@ namespace Lorvodor.Ecr.FiscalizationHR20.Net4.Com.Models
 
     public FiscalizationStatus()
     {
-      this.Status = (int)Lorvodor.Ecr.FiscalizationHR20.Enums.FiscalizationStatusEnum.None;
+      this.Status = (int)Enums.FiscalizationStatusEnum.None;
     }
   }
 }
